@@ -1,0 +1,8 @@
+namespace DashServer
+{
+    public class FuelUsage
+    {
+        public float fuelBurnt;
+        public float timeTaken;
+    }
+}

@@ -1,0 +1,2026 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Threading;
+
+internal unsafe partial class Module1
+{
+    [FixedAddressValueType]
+    internal static int exitGuard;
+    [FixedAddressValueType]
+    internal static b.Progress.State initState;
+    [FixedAddressValueType]
+    internal static bool unloadPending;
+    [FixedAddressValueType]
+    internal static b.Progress.State registerState;
+    [FixedAddressValueType]
+    internal static int exitCallbackArmed;
+    [FixedAddressValueType]
+    internal static b.Progress.State loadState;
+    [FixedAddressValueType]
+    internal static b.Progress.State domainState;
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+    [FixedAddressValueType]
+    internal static delegate*<void>* __onexitbegin_app_domain;
+    [FixedAddressValueType]
+    internal static delegate*<void>* __onexitend_app_domain;
+    [FixedAddressValueType]
+    internal static void* gcHandleToken;
+    [FixedAddressValueType]
+    internal static int referenceCount;
+
+    [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
+    [SuppressUnmanagedCodeSecurity]
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    public static extern void* DecodePointer(void* Ptr);
+
+    [DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    public static extern void* EncodePointer(void* Ptr);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint LocaleIdToIndex(std.locale.id* id);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool CodecvtAlwaysNoconv(std.codecvt_base* codecvt);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool IosBaseFailed(std.ios_base* iosBase);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void StreamBufferDestruct(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void BasicIosDestruct(std.ce* ios);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void BasicIosSetState(std.ce* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void BasicIosClear(std.ce* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void OutputStreamDestruct(std.cg* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.cg* OutputStreamWrite(std.cg* stream, sbyte* buffer, long count);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void InputStreamDestruct(std.bh* stream);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.bh* InputStreamRead(std.bh* stream, sbyte* buffer, long count);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.bh* InputStreamSeek(std.bh* stream, long offset, int direction);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int CodecvtIn(std.bs* codecvt, int* state, sbyte* first1, sbyte* last1, sbyte** mid1, sbyte* first2, sbyte* last2, sbyte** mid2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int CodecvtOut(std.bs* codecvt, int* state, sbyte* first1, sbyte* last1, sbyte** mid1, sbyte* first2, sbyte* last2, sbyte** mid2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferBack(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferNext(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferPutBase(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferGetEnd(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferPutNext(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferDecrementGet(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferPutEnd(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* StreamBufferIncrementGet(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.ce* BasicIosConstruct(std.ce* ios);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.cg* OutputStreamConstruct(std.cg* stream, std.bt* streamBuffer, [MarshalAs(UnmanagedType.U1)] bool isStandard, int flags);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.bh* InputStreamConstruct(std.bh* stream, std.bt* streamBuffer, [MarshalAs(UnmanagedType.U1)] bool isStandard, int flags);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int CodecvtUnshift(std.bs* codecvt, int* state, sbyte* first, sbyte* last, sbyte** mid);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.bt* StreamBufferConstruct(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.locale* StreamBufferGetLocale(std.bt* streamBuffer, std.locale* result);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void StreamBufferSetGet(std.bt* streamBuffer, sbyte* first, sbyte* next, sbyte* last);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void StreamBufferInit(std.bt* streamBuffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void StreamBufferInit(std.bt* streamBuffer, sbyte** getFirst, sbyte** getNext, int* getCount, sbyte** putFirst, sbyte** putNext, int* putCount);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint FacetGetCategory(std.locale.facet** facet, std.locale* locale);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* @new(uint size);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __CxxQueryExceptionSize();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __CxxDetectRethrow(void* exception);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int CloseHandle(void* handle);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int fclose(_iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _CxxThrowException(void* exception, _s__ThrowInfo* throwInfo);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern double _hypot(double x, double y);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint fwrite(void* buffer, uint size, uint count, _iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int memcpy_s(void* destination, uint destinationSize, void* source, uint count);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* CreateFileMappingA(void* file, _SECURITY_ATTRIBUTES* attributes, uint protect, uint maximumSizeHigh, uint maximumSizeLow, sbyte* name);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void __CxxUnregisterExceptionObject(void* storage, int rethrow);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void delete(void* memory);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __CxxExceptionFilter(void* exception, void* type, int adjectives, void* buffer);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void FreeMemory(void* memory);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _lock_file(_iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int setvbuf(_iobuf* file, sbyte* buffer, int mode, uint size);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int fsetpos(_iobuf* file, long* position);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int WideCharToMultiByte(uint codePage, uint flags, char* wideText, int wideLength, sbyte* text, int textLength, sbyte* defaultChar, int* usedDefaultChar);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int fgetc(_iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int fflush(_iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int _fseeki64(_iobuf* file, long offset, int origin);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int fgetpos(_iobuf* file, long* position);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __CxxRegisterExceptionObject(void* exception, void* storage);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int ungetc(int character, _iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _unlock_file(_iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* AllocateMemory(uint size);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* memmove(void* destination, void* source, uint count);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int UnmapViewOfFile(void* baseAddress);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* MapViewOfFile(void* mapping, uint desiredAccess, uint offsetHigh, uint offsetLow, uint bytesToMap);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void __ExceptionPtrCopy(void* destination, void* source);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern _iobuf* OpenFile(sbyte* fileName, int mode, int protection);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.locale._Locimp* LocaleInitialize();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void ThrowLengthError(sbyte* message);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void ThrowIosFailure(int code);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void ThrowSystemError(int code);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void ThrowOutOfRange(sbyte* message);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.exception* ExceptionCopy(std.exception* exception, std.exception* other);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void ExceptionDestruct(std.exception* exception);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void ThrowBadAlloc();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* SystemErrorMessage(int code);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.bad_cast* BadCastConstruct(std.bad_cast* exception, sbyte* message);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern sbyte* GenericErrorMessage(int code);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int fputc(int character, _iobuf* file);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void Sleep(uint milliseconds);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint timeEndPeriod(uint period);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* OpenFileMappingA(uint desiredAccess, int inheritHandle, sbyte* name);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern long _time64(long* time);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern double _difftime64(long time1, long time2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int SendNotifyMessageA(HWND__* window, uint message, uint wParam, int lParam);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* OpenEventA(uint desiredAccess, int inheritHandle, sbyte* name);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint RegisterWindowMessageA(sbyte* name);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint WaitForSingleObject(void* handle, uint milliseconds);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int strncmp(sbyte* left, sbyte* right, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void* _getFiberPtrId();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _amsg_exit(int code);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void __security_init_cookie();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _cexit();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void terminate();
+
+    internal static double hypot(double x, double y)
+    {
+        return _hypot(x, y);
+    }
+
+    internal static float sqrtf(float value)
+    {
+        return (float)Math.Sqrt(value);
+    }
+
+    internal static float sqrt(float value)
+    {
+        return (float)Math.Sqrt(value);
+    }
+
+    [SpecialName]
+    internal static std.exception_ptr* ExceptionPtrAssign(std.exception_ptr* self, std.exception_ptr* other)
+    {
+        __ExceptionPtrCopy(self, other);
+        return self;
+    }
+
+    internal static void* @new(uint size, void* where)
+    {
+        return where;
+    }
+
+    internal static void delete(void* memory, void* where)
+    {
+    }
+
+    internal static uint GetCStringLength(sbyte* first)
+    {
+        if (*first == 0)
+        {
+            return 0u;
+        }
+
+        sbyte* current = first;
+        do
+        {
+            current++;
+        } while (*current != 0);
+        return (uint)(current - first);
+    }
+
+    internal static sbyte* CopyCharacters(sbyte* destination, sbyte* source, uint count)
+    {
+        if (count == 0u)
+        {
+            return destination;
+        }
+        return (sbyte*)memmove(destination, source, count);
+    }
+
+    internal static void AssignCharacter(sbyte* left, sbyte* right)
+    {
+        *left = *right;
+    }
+
+    internal static sbyte ToCharacter(int* meta)
+    {
+        return (sbyte)*meta;
+    }
+
+    internal static int ToIntType(sbyte* character)
+    {
+        return (byte)*character;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IntTypesEqual(int* left, int* right)
+    {
+        return *left == *right;
+    }
+
+    internal static int NotEndOfFile(int* meta)
+    {
+        int value = *meta;
+        return value == -1 ? 0 : value;
+    }
+
+    internal static int EndOfFile()
+    {
+        return -1;
+    }
+
+    internal static void AdoptContainerBase(std._Iterator_base0* self, void* parent)
+    {
+    }
+
+    internal static void AdoptContainer(std._Iterator_base12* self, std._Container_base12* parent)
+    {
+        if (parent != null)
+        {
+            *(int*)self = *(int*)parent;
+        }
+    }
+
+    [SpecialName]
+    internal static std.az* AssignEmpty(std.az* self, std.az* other)
+    {
+        return self;
+    }
+
+    internal static void RuntimeErrorDestruct(std.runtime_error* self)
+    {
+        ExceptionDestruct((std.exception*)self);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CategoriesEqual(std.error_category* self, std.error_category* other)
+    {
+        return self == other;
+    }
+
+    internal static int ErrorCodeValue(std.error_code* self)
+    {
+        return *(int*)self;
+    }
+
+    internal static std.error_category* ErrorCodeCategory(std.error_code* self)
+    {
+        return (std.error_category*)*(int*)((nint)self + 4);
+    }
+
+    internal static std.error_condition* ErrorConditionConstruct(std.error_condition* self, int value, std.error_category* category)
+    {
+        *(int*)self = value;
+        *(int*)((nint)self + 4) = (int)category;
+        return self;
+    }
+
+    internal static int ErrorConditionValue(std.error_condition* self)
+    {
+        return *(int*)self;
+    }
+
+    internal static std.error_category* ErrorConditionCategory(std.error_condition* self)
+    {
+        return (std.error_category*)*(int*)((nint)self + 4);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ErrorConditionsEqual(std.error_condition* self, std.error_condition* other)
+    {
+        return *(int*)((nint)self + 4) == *(int*)((nint)other + 4) && *(int*)self == *(int*)other;
+    }
+
+    internal static std.error_condition* DefaultErrorCondition(std.error_category* self, std.error_condition* result, int errorValue)
+    {
+        *(int*)result = errorValue;
+        *(int*)((nint)result + 4) = (int)self;
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CategoryEquivalent(std.error_category* self, std.error_code* code, int errorValue)
+    {
+        return (int)self == *(int*)((nint)code + 4) && *(int*)code == errorValue;
+    }
+
+    internal static void SystemErrorBaseDestruct(std._System_error* self)
+    {
+        ExceptionDestruct((std.exception*)self);
+    }
+
+    internal static void SystemErrorDestruct(std.system_error* self)
+    {
+        ExceptionDestruct((std.exception*)self);
+    }
+
+    internal static void IosFailureDestruct(std.ios_base.failure* self)
+    {
+        ExceptionDestruct((std.exception*)self);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool FileGetChar(sbyte* character, _iobuf* file)
+    {
+        int value = fgetc(file);
+        if (value == -1)
+        {
+            return false;
+        }
+        *character = (sbyte)value;
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool FilePutChar(sbyte character, _iobuf* file)
+    {
+        return fputc(character, file) != -1;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool FileUngetChar(sbyte* character, _iobuf* file)
+    {
+        return ungetc((byte)*character, file) != -1;
+    }
+
+    internal static void DestroyInputStream(std.bk* self)
+    {
+        std.bk* stream = (std.bk*)((nint)self + 96);
+        aah(stream);
+        BasicIosDestruct((std.ce*)stream);
+    }
+
+    internal static void DestroyOutputStream(std.bl* self)
+    {
+        std.bl* stream = (std.bl*)((nint)self + 112);
+        aax(stream);
+        BasicIosDestruct((std.ce*)stream);
+    }
+
+    internal static SPageFilePhysics* InitializePhysicsPage(SPageFilePhysics* page)
+    {
+        *(int*)page = 0;
+        *(float*)((nint)page + 4) = 0f;
+        *(float*)((nint)page + 8) = 0f;
+        *(float*)((nint)page + 12) = 0f;
+        *(int*)((nint)page + 16) = 0;
+        *(int*)((nint)page + 20) = 0;
+        *(float*)((nint)page + 24) = 0f;
+        *(float*)((nint)page + 28) = 0f;
+        *(float*)((nint)page + 200) = 0f;
+        *(float*)((nint)page + 204) = 0f;
+        *(float*)((nint)page + 208) = 0f;
+        *(float*)((nint)page + 212) = 0f;
+        *(float*)((nint)page + 216) = 0f;
+        *(int*)((nint)page + 244) = 0;
+        *(int*)((nint)page + 248) = 0;
+        *(float*)((nint)page + 252) = 0f;
+        *(float*)((nint)page + 256) = 0f;
+        *(float*)((nint)page + 260) = 0f;
+        *(int*)((nint)page + 264) = 0;
+        *(float*)((nint)page + 276) = 0f;
+        *(float*)((nint)page + 280) = 0f;
+        *(float*)((nint)page + 284) = 0f;
+        *(float*)((nint)page + 288) = 0f;
+        *(float*)((nint)page + 292) = 0f;
+        *(float*)((nint)page + 308) = 0f;
+        *(float*)((nint)page + 312) = 0f;
+        *(int*)((nint)page + 316) = 0;
+        *(int*)((nint)page + 320) = 0;
+        *(int*)((nint)page + 324) = 0;
+        *(int*)((nint)page + 328) = 0;
+        *(int*)((nint)page + 332) = 0;
+        *(float*)((nint)page + 336) = 0f;
+        *(int*)((nint)page + 340) = 0;
+        *(int*)((nint)page + 344) = 0;
+        *(float*)((nint)page + 364) = 0f;
+        *(float*)((nint)page + 564) = 0f;
+        return page;
+    }
+
+    internal static SPageFileGraphic* InitializeGraphicPage(SPageFileGraphic* page)
+    {
+        *(int*)page = 0;
+        *(int*)((nint)page + 4) = 0;
+        *(int*)((nint)page + 8) = 0;
+        *(int*)((nint)page + 132) = 0;
+        *(int*)((nint)page + 136) = 0;
+        *(int*)((nint)page + 140) = 0;
+        *(int*)((nint)page + 144) = 0;
+        *(int*)((nint)page + 148) = 0;
+        *(float*)((nint)page + 152) = 0f;
+        *(float*)((nint)page + 156) = 0f;
+        *(int*)((nint)page + 160) = 0;
+        *(int*)((nint)page + 164) = 0;
+        *(int*)((nint)page + 168) = 0;
+        *(int*)((nint)page + 172) = 0;
+        *(float*)((nint)page + 244) = 0f;
+        *(float*)((nint)page + 248) = 0f;
+        *(float*)((nint)page + 264) = 0f;
+        *(int*)((nint)page + 268) = 0;
+        *(int*)((nint)page + 272) = 0;
+        *(int*)((nint)page + 276) = 0;
+        *(float*)((nint)page + 280) = 0f;
+        return page;
+    }
+
+    [SpecialName]
+    internal static NativeBuffer24* CopyConstruct(NativeBuffer24* self, NativeBuffer24* other)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 0;
+        abi(self, false, 0u);
+        abe(self, other, 0u, uint.MaxValue);
+        return self;
+    }
+
+    internal static NativeBuffer24* ConstructEmpty(NativeBuffer24* self)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 0;
+        abi(self, false, 0u);
+        return self;
+    }
+
+    internal static NativeBuffer24* AssignFromCString(NativeBuffer24* self, sbyte* text)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 0;
+        abi(self, false, 0u);
+        abe(self, text, GetCStringLength(text));
+        return self;
+    }
+
+    internal static void DestroyBuffer(NativeBuffer24* self)
+    {
+        abi(self, true, 0u);
+    }
+
+    internal static msclr.interop.details.cn* CharBufferConstruct(msclr.interop.details.cn* self, uint size)
+    {
+        *(int*)self = (int)AllocateMemory(size);
+        return self;
+    }
+
+    internal static void CharBufferDestruct(msclr.interop.details.cn* self)
+    {
+        FreeMemory((void*)*(int*)self);
+    }
+
+    internal static sbyte* CharBufferGet(msclr.interop.details.cn* self)
+    {
+        return (sbyte*)*(int*)self;
+    }
+
+    internal static sbyte* CharBufferRelease(msclr.interop.details.cn* self)
+    {
+        int buffer = *(int*)self;
+        *(int*)self = 0;
+        return (sbyte*)buffer;
+    }
+
+    internal static void LockFileBuffer(std.co* self)
+    {
+        _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
+        if (file != null)
+        {
+            _lock_file(file);
+        }
+    }
+
+    internal static void UnlockFileBuffer(std.co* self)
+    {
+        _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
+        if (file != null)
+        {
+            _unlock_file(file);
+        }
+    }
+
+    internal static int PutBackFail(std.co* self, int meta)
+    {
+        std.bt* streamBuffer = (std.bt*)self;
+        if (StreamBufferNext(streamBuffer) != null && StreamBufferBack(streamBuffer) < StreamBufferNext(streamBuffer))
+        {
+            if (meta == -1 || (byte)*(StreamBufferNext(streamBuffer) - 1) == meta)
+            {
+                StreamBufferDecrementGet(streamBuffer);
+                return meta == -1 ? 0 : meta;
+            }
+        }
+
+        _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
+        if (file != null && meta != -1)
+        {
+            if (*(int*)((nint)self + 64) == 0 && ungetc((byte)meta, file) != -1)
+            {
+                return meta;
+            }
+
+            sbyte* backCharacter = (sbyte*)((nint)self + 68);
+            if (StreamBufferNext(streamBuffer) != backCharacter)
+            {
+                *backCharacter = (sbyte)meta;
+                SetBack(self);
+                return meta;
+            }
+        }
+        return -1;
+    }
+
+    internal static std.bt* SetFileBuffer(std.co* self, sbyte* buffer, long count)
+    {
+        _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
+        if (file != null)
+        {
+            int mode = buffer == null && count == 0L ? 4 : 0;
+            if (setvbuf(file, buffer, mode, (uint)count) == 0)
+            {
+                InitFileBuffer(self, (_iobuf*)*(int*)((nint)self + 80), std.co._Initfl._Openfl);
+                return (std.bt*)self;
+            }
+        }
+        return null;
+    }
+
+    internal static void ImbueLocale(std.co* self, std.locale* locale)
+    {
+        std.bs* codecvt = adc(locale);
+        if (CodecvtAlwaysNoconv((std.codecvt_base*)codecvt))
+        {
+            *(int*)((nint)self + 64) = 0;
+        }
+        else
+        {
+            *(int*)((nint)self + 64) = (int)codecvt;
+            StreamBufferInit((std.bt*)self);
+        }
+    }
+
+    internal static NativeBuffer24* ConstructFilled(NativeBuffer24* self, uint count, sbyte character)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 0;
+        abi(self, false, 0u);
+        abe(self, count, character);
+        return self;
+    }
+
+    internal static NativeBuffer24* AssignCString(NativeBuffer24* self, sbyte* text)
+    {
+        return abe(self, text, GetCStringLength(text));
+    }
+
+    internal static std.cp* GetBeginIterator(NativeBuffer24* self, std.cp* result)
+    {
+        sbyte* data = 16u <= (uint)*(int*)((nint)self + 20) ? (sbyte*)*(int*)self : (sbyte*)self;
+        *(int*)result = (int)data;
+        return result;
+    }
+
+    internal static uint GetSize(NativeBuffer24* self)
+    {
+        return (uint)*(int*)((nint)self + 16);
+    }
+
+    internal static std.cq* AllocatorConstruct(std.cq* self)
+    {
+        return self;
+    }
+
+    internal static std.cr* StringValueConstruct(std.cr* self, std.cq* allocator)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 0;
+        return self;
+    }
+
+    internal static std.cs* GetCharAllocator(std.cr* self, std.cs* result)
+    {
+        return result;
+    }
+
+    internal static std.cs* SelectCharAllocator(std.cs* self, std.cs* result)
+    {
+        return result;
+    }
+
+    internal static void InitFileBuffer(std.co* self, _iobuf* file, std.co._Initfl which)
+    {
+        *(sbyte*)((nint)self + 76) = (sbyte)(which == std.co._Initfl._Openfl ? 1 : 0);
+        *(sbyte*)((nint)self + 69) = 0;
+        StreamBufferInit((std.bt*)self);
+        if (file != null)
+        {
+            sbyte** buffer = (sbyte**)((nint)file + 8);
+            int* count = (int*)((nint)file + 4);
+            StreamBufferInit((std.bt*)self, buffer, (sbyte**)file, count, buffer, (sbyte**)file, count);
+        }
+        *(int*)((nint)self + 80) = (int)file;
+        *(int*)((nint)self + 72) = lg;
+        *(int*)((nint)self + 64) = 0;
+    }
+
+    internal static void InitCodecvt(std.co* self, std.bs* codecvt)
+    {
+        if (CodecvtAlwaysNoconv((std.codecvt_base*)codecvt))
+        {
+            *(int*)((nint)self + 64) = 0;
+        }
+        else
+        {
+            *(int*)((nint)self + 64) = (int)codecvt;
+            StreamBufferInit((std.bt*)self);
+        }
+    }
+
+    internal static void ResetBack(std.co* self)
+    {
+        if ((nint)StreamBufferBack((std.bt*)self) == (nint)self + 68)
+        {
+            sbyte* savedBack = (sbyte*)*(int*)((nint)self + 56);
+            StreamBufferSetGet((std.bt*)self, savedBack, savedBack, (sbyte*)*(int*)((nint)self + 60));
+        }
+    }
+
+    internal static void SetBack(std.co* self)
+    {
+        sbyte* backCharacter = (sbyte*)((nint)self + 68);
+        if (StreamBufferBack((std.bt*)self) != backCharacter)
+        {
+            *(int*)((nint)self + 56) = (int)StreamBufferBack((std.bt*)self);
+            *(int*)((nint)self + 60) = (int)StreamBufferGetEnd((std.bt*)self);
+        }
+        StreamBufferSetGet((std.bt*)self, backCharacter, backCharacter, (sbyte*)((nint)self + 69));
+    }
+
+    internal static std.bu* StreamPositionConstruct(std.bu* self, long offset)
+    {
+        *(long*)self = offset;
+        *(long*)((nint)self + 8) = 0L;
+        *(int*)((nint)self + 16) = 0;
+        return self;
+    }
+
+    internal static std.bu* StreamPositionConstruct(std.bu* self, int state, long filePosition)
+    {
+        *(long*)self = 0L;
+        *(long*)((nint)self + 8) = filePosition;
+        *(int*)((nint)self + 16) = state;
+        return self;
+    }
+
+    internal static int GetPositionState(std.bu* self)
+    {
+        return *(int*)((nint)self + 16);
+    }
+
+    internal static long GetSeekPosition(std.bu* self)
+    {
+        return *(long*)((nint)self + 8);
+    }
+
+    internal static long GetPositionOffset(std.bu* self)
+    {
+        return *(long*)((nint)self + 8) + *(long*)self;
+    }
+
+    internal static sbyte* GetIteratorPointer(std.cp* self)
+    {
+        return (sbyte*)*(int*)self;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsInside(NativeBuffer24* self, sbyte* pointer)
+    {
+        if (pointer != null)
+        {
+            uint capacity = (uint)*(int*)((nint)self + 20);
+            sbyte* data = 16u <= capacity ? (sbyte*)*(int*)self : (sbyte*)self;
+            if (pointer >= data && data + *(int*)((nint)self + 16) > pointer)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    internal static std.cs* CharAllocatorConstruct(std.cs* self)
+    {
+        return self;
+    }
+
+    internal static std.cs* CharAllocatorConstruct(std.cs* self, std.cq* other)
+    {
+        return self;
+    }
+
+    internal static void CharAllocatorDeallocate(std.cs* self, sbyte* pointer, uint count)
+    {
+        delete(pointer);
+    }
+
+    internal static std.cq* AllocatorCopy(std.cq* self, std.cq* other)
+    {
+        return self;
+    }
+
+    internal static std.cv* StringStorageConstruct(std.cv* self)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 0;
+        return self;
+    }
+
+    internal static sbyte* GetConstIteratorPointer(std.dd* self)
+    {
+        return (sbyte*)*(int*)self;
+    }
+
+    internal static std.cp* IteratorConstruct(std.cp* self, sbyte* pointer, std._Container_base0* container)
+    {
+        *(int*)self = (int)pointer;
+        return self;
+    }
+
+    internal static uint GetMaxSize(NativeBuffer24* self)
+    {
+        return 4294967294u;
+    }
+
+    internal static std.cq* SelectAllocator(std.cq* self, std.cq* result)
+    {
+        return result;
+    }
+
+    [SpecialName]
+    internal static std.cq* AllocatorAssign(std.cq* self, std.cq* other)
+    {
+        return self;
+    }
+
+    internal static void AllocatorDeallocate(std.cq* self, sbyte* pointer, uint count)
+    {
+        delete(pointer);
+    }
+
+    [SpecialName]
+    internal static std.da* AssignTag(std.da* self, std.da* other)
+    {
+        return self;
+    }
+
+    internal static std.dd* ConstIteratorConstruct(std.dd* self, sbyte* pointer, std._Container_base0* container)
+    {
+        *(int*)self = (int)pointer;
+        return self;
+    }
+
+    internal static sbyte* CharAllocatorAllocate(std.cs* self, uint count)
+    {
+        void* memory = null;
+        if (count != 0u)
+        {
+            if (uint.MaxValue >= count)
+            {
+                memory = @new(count);
+            }
+            if (memory == null)
+            {
+                ThrowBadAlloc();
+                return null;
+            }
+        }
+        return (sbyte*)memory;
+    }
+
+    internal static uint CharAllocatorMaxSize(std.cs* self)
+    {
+        return uint.MaxValue;
+    }
+
+    internal static sbyte* AllocatorAllocate(std.cq* self, uint count)
+    {
+        void* memory = null;
+        if (count != 0u)
+        {
+            if (uint.MaxValue >= count)
+            {
+                memory = @new(count);
+            }
+            if (memory == null)
+            {
+                ThrowBadAlloc();
+                return null;
+            }
+        }
+        return (sbyte*)memory;
+    }
+
+    internal static uint AllocatorMaxSizeStatic(std.cq* allocator)
+    {
+        return uint.MaxValue;
+    }
+
+    internal static uint AllocatorMaxSize(std.cq* self)
+    {
+        return uint.MaxValue;
+    }
+
+    internal static void CharAllocatorConstructPointer(std.cs* self, sbyte** pointer, sbyte** value)
+    {
+        bool constructed = false;
+        try
+        {
+            if (pointer != null)
+            {
+                *(int*)pointer = *(int*)value;
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete(pointer, pointer);
+            }
+        }
+    }
+
+    internal static void CharAllocatorDestroyPointer(std.cs* self, sbyte** pointer)
+    {
+    }
+
+    internal static sbyte* ForwardCharPointer(sbyte* value)
+    {
+        return value;
+    }
+
+    internal static sbyte* AllocateCharacters(uint count, sbyte* hint)
+    {
+        void* memory = null;
+        if (count != 0u)
+        {
+            if (uint.MaxValue >= count)
+            {
+                memory = @new(count);
+            }
+            if (memory == null)
+            {
+                ThrowBadAlloc();
+                return null;
+            }
+        }
+        return (sbyte*)memory;
+    }
+
+    internal static sbyte** ForwardPointer(sbyte** value)
+    {
+        return value;
+    }
+
+    internal static void ConstructPointerStatic(std.cq* allocator, sbyte** pointer, sbyte** value)
+    {
+        bool constructed = false;
+        try
+        {
+            if (pointer != null)
+            {
+                *(int*)pointer = *(int*)value;
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete(pointer, pointer);
+            }
+        }
+    }
+
+    internal static void DestroyPointerStatic(std.cq* allocator, sbyte** pointer)
+    {
+    }
+
+    internal static void AllocatorConstructPointer(std.cq* self, sbyte** pointer, sbyte** value)
+    {
+        bool constructed = false;
+        try
+        {
+            if (pointer != null)
+            {
+                *(int*)pointer = *(int*)value;
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete(pointer, pointer);
+            }
+        }
+    }
+
+    internal static void AllocatorDestroyPointer(std.cq* self, sbyte** pointer)
+    {
+    }
+
+    internal static int NextRecordedSector(int lastRecordedSector)
+    {
+        if (lastRecordedSector != 0)
+        {
+            return lastRecordedSector - 1;
+        }
+        return 2;
+    }
+
+    internal static double DiffTime(long time1, long time2)
+    {
+        return _difftime64(time1, time2);
+    }
+
+    internal static long GetTime(long* time)
+    {
+        return _time64(time);
+    }
+
+    internal static void irsdk_shutdown()
+    {
+        if (uk != null)
+        {
+            CloseHandle(uk);
+        }
+        if (ue != null)
+        {
+            UnmapViewOfFile(ue);
+        }
+        if (up != null)
+        {
+            CloseHandle(up);
+        }
+        uk = null;
+        ue = null;
+        ul = null;
+        up = null;
+        ug = false;
+        uh = int.MaxValue;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool irsdk_waitForDataReady(int timeOut, sbyte* data)
+    {
+        if (!ug && !irsdk_startup())
+        {
+            if (timeOut > 0)
+            {
+                Sleep((uint)timeOut);
+            }
+            return false;
+        }
+
+        if (irsdk_getNewData(data))
+        {
+            return true;
+        }
+
+        WaitForSingleObject(uk, (uint)timeOut);
+        return irsdk_getNewData(data);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool irsdk_isConnected()
+    {
+        if (ug)
+        {
+            int elapsed = (int)_difftime64(_time64(null), uf);
+            return (*(int*)((nint)ul + 4) & 1) > 0 && elapsed < 30d;
+        }
+        return false;
+    }
+
+    internal static sbyte* irsdk_getData(int index)
+    {
+        if (ug)
+        {
+            return (sbyte*)(*(int*)((nint)ul + index * 16 + 52) + (nint)ue);
+        }
+        return null;
+    }
+
+    internal static sbyte* irsdk_getSessionInfoStr()
+    {
+        if (ug)
+        {
+            return (sbyte*)(*(int*)((nint)ul + 20) + (nint)ue);
+        }
+        return null;
+    }
+
+    internal static irsdk_varHeader* irsdk_getVarHeaderPtr()
+    {
+        if (ug)
+        {
+            return (irsdk_varHeader*)(*(int*)((nint)ul + 28) + (nint)ue);
+        }
+        return null;
+    }
+
+    internal static irsdk_varHeader* irsdk_getVarHeaderEntry(int index)
+    {
+        if (ug && index >= 0 && index < *(int*)((nint)ul + 24))
+        {
+            return (irsdk_varHeader*)(*(int*)((nint)ul + 28) + index * 144 + (nint)ue);
+        }
+        return null;
+    }
+
+    internal static int irsdk_varNameToIndex(sbyte* name)
+    {
+        if (name != null)
+        {
+            for (int index = 0; index < *(int*)((nint)ul + 24); index++)
+            {
+                irsdk_varHeader* header = irsdk_getVarHeaderEntry(index);
+                if (header != null && strncmp(name, (sbyte*)((nint)header + 16), 32u) == 0)
+                {
+                    return index;
+                }
+            }
+        }
+        return -1;
+    }
+
+    internal static int irsdk_varNameToOffset(sbyte* name)
+    {
+        if (name != null)
+        {
+            for (int index = 0; index < *(int*)((nint)ul + 24); index++)
+            {
+                irsdk_varHeader* header = irsdk_getVarHeaderEntry(index);
+                if (header != null && strncmp(name, (sbyte*)((nint)header + 16), 32u) == 0)
+                {
+                    return *(int*)((nint)header + 4);
+                }
+            }
+        }
+        return -1;
+    }
+
+    internal static void irsdk_broadcastMsg(irsdk_BroadcastMsg msg, int var1, int var2, int var3)
+    {
+        irsdk_broadcastMsg(msg, var1, (ushort)var3 << 16 | (ushort)var2);
+    }
+
+    internal static int irsdk_padCarNum(int num, int zero)
+    {
+        int digits;
+        if (num > 99)
+        {
+            digits = 3;
+        }
+        else if (num > 9)
+        {
+            digits = 2;
+        }
+        else
+        {
+            digits = 1;
+        }
+
+        int result = num;
+        if (zero != 0)
+        {
+            result = (digits + zero) * 1000 + num;
+        }
+        return result;
+    }
+
+    internal static float fabsf(float value)
+    {
+        return (float)Math.Abs(value);
+    }
+
+    internal static float abs(float value)
+    {
+        return (float)Math.Abs(value);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsDllMainReasonUnset()
+    {
+        return __native_dllmain_reason != uint.MaxValue;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsProcessAttach()
+    {
+        return __native_dllmain_reason == 1u;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsProcessDetach()
+    {
+        return __native_dllmain_reason == 0u;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsSafeForManagedCode()
+    {
+        if (!IsDllMainReasonUnset())
+        {
+            return true;
+        }
+        return !IsProcessAttach() && !IsProcessDetach();
+    }
+
+    internal static void ThrowNestedLoadException(Exception innerException, Exception nestedException)
+    {
+        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage)
+    {
+        throw new b.ModuleLoadException(errorMessage);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
+    {
+        throw new b.ModuleLoadException(errorMessage, innerException);
+    }
+
+    internal static void RegisterUnloadHandler(EventHandler handler)
+    {
+        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    }
+
+    [SecuritySafeCritical]
+    internal static Guid ToSystemGuid(_GUID* guid)
+    {
+        return new Guid(
+            *(uint*)guid,
+            *(ushort*)((nint)guid + 4),
+            *(ushort*)((nint)guid + 6),
+            *(byte*)((nint)guid + 8),
+            *(byte*)((nint)guid + 9),
+            *(byte*)((nint)guid + 10),
+            *(byte*)((nint)guid + 11),
+            *(byte*)((nint)guid + 12),
+            *(byte*)((nint)guid + 13),
+            *(byte*)((nint)guid + 14),
+            *(byte*)((nint)guid + 15));
+    }
+
+    [SecuritySafeCritical]
+    internal static int KeepAliveCallback(void* cookie)
+    {
+        GC.KeepAlive(int.MaxValue);
+        return 0;
+    }
+
+    [SecuritySafeCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ShouldInitialize()
+    {
+        return aes() && !vx || aet() && !vz && __native_startup_state == __enative_startup_state.__uninitialized;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsStartupComplete()
+    {
+        return vy;
+    }
+
+    internal static void ClearExitCallbackArmed()
+    {
+        exitCallbackArmed = 0;
+    }
+
+    internal static void ClearExitGuard()
+    {
+        exitGuard = 0;
+    }
+
+    internal static void ClearUnloadPending()
+    {
+        unloadPending = false;
+    }
+
+    internal static void ResetLoadState()
+    {
+        loadState = b.Progress.State.Uninitialized;
+    }
+
+    internal static void ResetRegisterState()
+    {
+        registerState = b.Progress.State.Uninitialized;
+    }
+
+    internal static void ResetDomainState()
+    {
+        domainState = b.Progress.State.Uninitialized;
+    }
+
+    internal static void ResetInitState()
+    {
+        initState = b.Progress.State.Uninitialized;
+    }
+
+    [SecurityCritical]
+    internal static void InitializeAppDomainSupport(b.LanguageSupport* self)
+    {
+        SetGCHandleTarget((ia*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        aew();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void RegisterUnloadEvents(b.LanguageSupport* self)
+    {
+        SetGCHandleTarget((ia*)self, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterUnloadHandler(new EventHandler(OnProcessExit));
+    }
+
+    [SecurityCritical]
+    internal static void RunAppExitCallback()
+    {
+        _app_exit_callback();
+    }
+
+    [SecurityCritical]
+    internal static int ShutdownNativeRuntime(void* cookie)
+    {
+        _exit_callback();
+        vx = false;
+        if (wi)
+        {
+            _cexit();
+            __native_startup_state = __enative_startup_state.__uninitialized;
+            wi = false;
+        }
+        vz = false;
+        return 0;
+    }
+
+    [PrePrepareMethod]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    internal static void OnProcessExit(object source, EventArgs arguments)
+    {
+        if (exitCallbackArmed != 0 && Interlocked.Exchange(ref exitGuard, 1) == 0)
+        {
+            bool lastReference = Interlocked.Decrement(ref wa) == 0;
+            RunAppExitCallback();
+            if (lastReference)
+            {
+                afn();
+            }
+        }
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static void ReleaseLanguageSupport(b.LanguageSupport* self, Exception innerException)
+    {
+        try
+        {
+            bool lastReference = Interlocked.Decrement(ref wa) == 0;
+            RunAppExitCallback();
+            if (lastReference)
+            {
+                afn();
+            }
+        }
+        catch (Exception nestedException)
+        {
+            ThrowNestedLoadException(innerException, nestedException);
+        }
+        catch
+        {
+            ThrowNestedLoadException(innerException, null);
+        }
+    }
+
+    [SecurityCritical]
+    internal static b.LanguageSupport* CreateLanguageSupportHandle(b.LanguageSupport* self)
+    {
+        AllocGCHandle((ia*)self);
+        return self;
+    }
+
+    [SecurityCritical]
+    internal static void FreeLanguageSupportHandle(b.LanguageSupport* self)
+    {
+        FreeGCHandle((ia*)self);
+    }
+
+    [DebuggerStepThrough]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    internal static void InitializeLanguageSupport(b.LanguageSupport* self)
+    {
+        bool referenced = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            SetGCHandleTarget((ia*)self, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+            }
+            finally
+            {
+                Interlocked.Increment(ref wa);
+                referenced = true;
+            }
+            afk(self);
+        }
+        catch (Exception exception)
+        {
+            if (referenced)
+            {
+                ReleaseLanguageSupport(self, exception);
+            }
+            ThrowModuleLoadException(GetGCHandleTarget((ia*)self), exception);
+        }
+        catch
+        {
+            if (referenced)
+            {
+                ReleaseLanguageSupport(self, null);
+            }
+            ThrowModuleLoadException(GetGCHandleTarget((ia*)self), null);
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecuritySafeCritical]
+    internal static ia* AllocGCHandle(ia* self)
+    {
+        *(int*)self = (int)(IntPtr)GCHandle.Alloc(null);
+        return self;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void FreeGCHandle(ia* self)
+    {
+        GCHandle handle = (GCHandle)new IntPtr(*(int*)self);
+        handle.Free();
+        *(int*)self = 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static ia* SetGCHandleTarget(ia* self, string target)
+    {
+        GCHandle handle = (GCHandle)new IntPtr(*(int*)self);
+        handle.Target = target;
+        return self;
+    }
+
+    [SecuritySafeCritical]
+    internal static string GetGCHandleTarget(ia* self)
+    {
+        GCHandle handle = (GCHandle)new IntPtr(*(int*)self);
+        return (string)handle.Target;
+    }
+
+    internal static std._Fac_node* FacNodeConstruct(std._Fac_node* self, std._Fac_node* next, std._Facet_base* facet)
+    {
+        *(int*)self = (int)next;
+        *(int*)((nint)self + 4) = (int)facet;
+        return self;
+    }
+
+    internal static void TidyFacets(std._Fac_tidy_reg_t* self)
+    {
+        while (wo != null)
+        {
+            std._Fac_node* node = wo;
+            wo = (std._Fac_node*)*(int*)wo;
+            afy(node);
+            delete(node);
+        }
+    }
+
+    internal static void* FacNodeDeletingDestruct(std._Fac_node* self, uint flags)
+    {
+        afy(self);
+        if ((flags & 1u) != 0u)
+        {
+            delete(self);
+        }
+        return self;
+    }
+
+    internal static void RegisterExitCallbacks()
+    {
+        _atexit_m(&agc);
+    }
+
+    internal static void RegisterFacet(std._Facet_base* facet)
+    {
+        std._Fac_node* node = (std._Fac_node*)@new(8u);
+        bool constructed = false;
+        std._Fac_node* result;
+        try
+        {
+            if (node != null)
+            {
+                *(int*)node = (int)wo;
+                *(int*)((nint)node + 4) = (int)facet;
+                result = node;
+            }
+            else
+            {
+                result = null;
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete(node);
+            }
+        }
+        wo = result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static ValueType GetGCHandleValue()
+    {
+        if (gcHandleToken != null)
+        {
+            return GCHandle.FromIntPtr(new IntPtr(gcHandleToken));
+        }
+        return null;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void SetGCHandleValue(object value)
+    {
+        gcHandleToken = null;
+        agh(value);
+    }
+
+    [SecuritySafeCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool HasLockObject()
+    {
+        return agi() != null;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void EnterRefCount()
+    {
+        if (!HasLockObject())
+        {
+            SetGCHandleValue(new object());
+            referenceCount = 0;
+        }
+        referenceCount = referenceCount + 1;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ExitRefCount()
+    {
+        referenceCount = referenceCount - 1;
+        if (referenceCount == 0)
+        {
+            agj();
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void EnterLock()
+    {
+        Monitor.Enter(agi());
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ExitLock()
+    {
+        Monitor.Exit(agi());
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnterLock()
+    {
+        bool entered = false;
+        if (HasLockObject())
+        {
+            EnterLock();
+            entered = true;
+        }
+        return entered;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryExitLock()
+    {
+        bool exited = false;
+        if (HasLockObject())
+        {
+            ExitLock();
+            exited = true;
+        }
+        return exited;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool BeginStartupGuard()
+    {
+        EnterRefCount();
+        return HasLockObject();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void EndStartupGuard()
+    {
+        ExitRefCount();
+    }
+
+    [SecurityCritical]
+    internal static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    {
+        delegate*<void> registered = null;
+        if (func == null)
+        {
+            return -1;
+        }
+
+        if (TryEnterLock())
+        {
+            try
+            {
+                try
+                {
+                    delegate*<void>* begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+                    delegate*<void>* end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+                    int usedBytes = (int)((nint)end - (nint)begin);
+                    if (*__pexit_list_size - 1 < (uint)usedBytes >> 2)
+                    {
+                        try
+                        {
+                            uint currentBytes = *__pexit_list_size * 4;
+                            uint growBytes = currentBytes < 2048u ? currentBytes : 2048u;
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(currentBytes + growBytes)));
+                            end = (delegate*<void>*)((nint)grown.ToPointer() + usedBytes);
+                            begin = (delegate*<void>*)grown.ToPointer();
+                            uint currentSize = *__pexit_list_size;
+                            *__pexit_list_size = currentSize + (512u < currentSize ? 512u : currentSize);
+                        }
+                        catch (OutOfMemoryException)
+                        {
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
+                            begin = (delegate*<void>*)grown.ToPointer();
+                            *__pexit_list_size = *__pexit_list_size + 4;
+                        }
+                    }
+
+                    *end = func;
+                    end++;
+                    registered = func;
+                    *__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+                    *__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+                }
+                catch (OutOfMemoryException)
+                {
+                }
+            }
+            finally
+            {
+                TryExitLock();
+            }
+
+            if (registered != null)
+            {
+                return 0;
+            }
+        }
+        return -1;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static int _initatexit_m()
+    {
+        int result = 0;
+        if (BeginStartupGuard())
+        {
+            IntPtr list = Marshal.AllocHGlobal(128);
+            wq = (delegate*<void>*)EncodePointer(list.ToPointer());
+            wr = wq;
+            wp = 32u;
+            result = 1;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static int _initatexit_app_domain()
+    {
+        if (BeginStartupGuard())
+        {
+            IntPtr list = Marshal.AllocHGlobal(128);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(list.ToPointer());
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32u;
+        }
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetThisModuleHandle()
+    {
+        return typeof(b.ThisModule).Module.ModuleHandle;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken)
+    {
+        ModuleHandle module = GetThisModuleHandle();
+        RuntimeMethodHandle method = module.ResolveMethodHandle((int)(void*)methodToken);
+        IntPtr pointer = method.GetFunctionPointer();
+        return (delegate*<void*>)pointer.ToPointer();
+    }
+}

@@ -1,0 +1,8 @@
+using Shared;
+
+namespace DataReaders
+{
+  public partial class R3EDataFetcher : SimBinDataFetcher
+  {
+  }
+}

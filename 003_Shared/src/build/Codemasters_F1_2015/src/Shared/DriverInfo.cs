@@ -1,0 +1,8 @@
+namespace Shared
+{
+    public class DriverInfo
+    {
+        public float BestLap;
+        public float DeltaFront;
+    }
+}
