@@ -1,0 +1,465 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+
+internal unsafe partial class Module1
+{
+    [FixedAddressValueType]
+    internal static void* ul;
+    [FixedAddressValueType]
+    internal static bool ug;
+    [FixedAddressValueType]
+    internal static sbyte* ue;
+    [FixedAddressValueType]
+    internal static void* uk;
+    [FixedAddressValueType]
+    internal static void* up;
+    [FixedAddressValueType]
+    internal static int uh;
+    [FixedAddressValueType]
+    internal static long uf;
+    [FixedAddressValueType]
+    internal static uint broadcastMessageId;
+    [FixedAddressValueType]
+    internal static std._Fac_node* wo;
+    [FixedAddressValueType]
+    internal static int wa;
+    [FixedAddressValueType]
+    internal static uint wp;
+    [FixedAddressValueType]
+    internal static delegate*<void>* wq;
+    [FixedAddressValueType]
+    internal static delegate*<void>* wr;
+    [FixedAddressValueType]
+    internal static bool wi;
+    [FixedAddressValueType]
+    internal static bool vx;
+    [FixedAddressValueType]
+    internal static bool vy;
+    [FixedAddressValueType]
+    internal static bool vz;
+    [FixedAddressValueType]
+    internal static int lg;
+    [FixedAddressValueType]
+    internal static uint __native_dllmain_reason;
+    [FixedAddressValueType]
+    internal static __enative_startup_state __native_startup_state;
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void abi(NativeBuffer24* self, [MarshalAs(UnmanagedType.U1)] bool built, uint newSize);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern NativeBuffer24* abe(NativeBuffer24* self, NativeBuffer24* other, uint position, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern NativeBuffer24* abe(NativeBuffer24* self, sbyte* text, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern NativeBuffer24* abe(NativeBuffer24* self, uint count, sbyte character);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void aah(std.bk* self);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void aax(std.bl* self);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern std.bs* adc(std.locale* locale);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool aes();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool aet();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void aew();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void afk(b.LanguageSupport* self);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void afn();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void afy(std._Fac_node* self);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void agc();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void agh(object value);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern object agi();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void agj();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _exit_callback();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _app_exit_callback();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int _atexit_m(delegate*<void> func);
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+internal struct _iobuf
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct NativeBuffer24
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ia
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct _s__ThrowInfo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct _SECURITY_ATTRIBUTES
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct HWND__
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct _EXCEPTION_POINTERS
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct _GUID
+{
+}
+
+internal enum __enative_startup_state
+{
+    __uninitialized
+}
+
+internal enum irsdk_BroadcastMsg
+{
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 144)]
+internal unsafe struct irsdk_varHeader
+{
+    [FieldOffset(0)]
+    public int type;
+    [FieldOffset(4)]
+    public int offset;
+    [FieldOffset(8)]
+    public int count;
+    [FieldOffset(12)]
+    public bool countAsTime;
+    [FieldOffset(16)]
+    public fixed sbyte name[32];
+    [FieldOffset(48)]
+    public fixed sbyte desc[64];
+    [FieldOffset(112)]
+    public fixed sbyte unit[32];
+}
+
+namespace std
+{
+    [StructLayout(LayoutKind.Sequential, Size = 56)]
+    internal struct bt
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct cq
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct cs
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 84)]
+    internal struct co
+    {
+        internal enum _Initfl
+        {
+            _Openfl = 1
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct ce
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct cg
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct bh
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 100)]
+    internal struct bk
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 116)]
+    internal struct bl
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct bs
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    internal struct bu
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct cp
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    internal struct cr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    internal struct cv
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct da
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct dd
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct az
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct locale
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 4)]
+        internal struct id
+        {
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 8)]
+        internal struct facet
+        {
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 1)]
+        internal struct _Locimp
+        {
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct codecvt_base
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct ios_base
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 1)]
+        internal struct failure
+        {
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct exception
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct exception_ptr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct bad_cast
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct runtime_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct system_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct _System_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct error_category
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    internal struct error_code
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    internal struct error_condition
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    internal struct _Fac_node
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct _Facet_base
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct _Fac_tidy_reg_t
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct _Container_base0
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct _Container_base12
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct _Iterator_base0
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct _Iterator_base12
+    {
+    }
+}
+
+namespace b
+{
+    internal class Progress
+    {
+        internal enum State
+        {
+            Uninitialized
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct LanguageSupport
+    {
+    }
+
+    internal class ModuleLoadException : Exception
+    {
+        internal ModuleLoadException(string message)
+            : base(message)
+        {
+        }
+
+        internal ModuleLoadException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+
+    internal class ModuleLoadExceptionHandlerException : ModuleLoadException
+    {
+        internal ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException)
+            : base(message, innerException)
+        {
+            NestedException = nestedException;
+        }
+
+        internal Exception NestedException { get; }
+    }
+
+    internal class ModuleUninitializer
+    {
+        internal static ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
+
+        internal void AddHandler(EventHandler handler)
+        {
+            AppDomain.CurrentDomain.ProcessExit += handler;
+        }
+    }
+
+    internal class ThisModule
+    {
+    }
+}
+
+namespace msclr.interop.details
+{
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    internal struct cn
+    {
+    }
+}
