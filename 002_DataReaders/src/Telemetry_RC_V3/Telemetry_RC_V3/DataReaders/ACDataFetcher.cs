@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 
@@ -141,19 +142,19 @@ namespace DataReaders
       switch (g->flag - 1)
       {
         case 0:
-          dataRef.Flag = FlagType.FlagBlue;
+          dataRef.Flag = FlagType.Blue;
           break;
         case 1:
-          dataRef.Flag = FlagType.FlagYellow;
+          dataRef.Flag = FlagType.Yellow;
           break;
         case 2:
-          dataRef.Flag = FlagType.FlagBlack;
+          dataRef.Flag = FlagType.Black;
           break;
         case 3:
-          dataRef.Flag = FlagType.FlagWhite;
+          dataRef.Flag = FlagType.White;
           break;
         default:
-          dataRef.Flag = FlagType.FlagNone;
+          dataRef.Flag = FlagType.None;
           break;
       }
 
@@ -234,7 +235,7 @@ namespace DataReaders
       }
 
       workingDataRef.InPitLane = g->isInPitLane;
-      workingDataRef.DistanceIntoLap = g->distanceTraveled;
+      workingDataRef.DistanceIntoLap = g->normalizedCarPosition;
       workingDataRef.TrackLength = s->trackSPlineLength;
       workingDataRef.LapValid = true;
 
@@ -263,9 +264,46 @@ namespace DataReaders
         Module1.CloseOutputFiles();
     }
 
-    private readonly SMElement m_graphics;
-    private readonly SMElement m_physics;
-    private readonly SMElement m_static;
+    unsafe protected virtual bool initPhysics()
+    {
+      return MapPage(m_physics, sizeof(SPageFilePhysics), "Local\\acpmf_physics");
+    }
+
+    unsafe protected virtual bool initGraphics()
+    {
+      return MapPage(m_graphics, sizeof(SPageFileGraphic), "Local\\acpmf_graphics");
+    }
+
+    unsafe protected virtual bool initStatic()
+    {
+      return MapPage(m_static, sizeof(SPageFileStatic), "Local\\acpmf_static");
+    }
+
+    unsafe private bool MapPage(SMElement page, int size, string name)
+    {
+      page.hMapFile = CreateFileMapping(unchecked((int)0xFFFFFFFF), null, 0x04, 0, (UInt32)size, name);
+      if (page.hMapFile == null)
+        return false;
+      page.mapFileBuffer = (byte*)MapViewOfFile(page.hMapFile, 0x0004, 0, 0, (UInt32)size);
+      return page.mapFileBuffer != null;
+    }
+
+    unsafe private void RecordData()
+    {
+      RecordPage(Module1.physicsFile, m_physics, sizeof(SPageFilePhysics));
+      RecordPage(Module1.graphicsFile, m_graphics, sizeof(SPageFileGraphic));
+      RecordPage(Module1.staticFile, m_static, sizeof(SPageFileStatic));
+    }
+
+    unsafe private static void RecordPage(FileStream file, SMElement page, int size)
+    {
+      using (var view = new UnmanagedMemoryStream(page.mapFileBuffer, size))
+        view.CopyTo(file);
+    }
+
+    protected readonly SMElement m_graphics = new SMElement();
+    protected readonly SMElement m_physics = new SMElement();
+    protected readonly SMElement m_static = new SMElement();
 
     public bool bRecordData = false;
   }
