@@ -5,7 +5,7 @@ using Shared;
 
 namespace DataReaders
 {
-  public class iRacing_DataFetcher_OLD
+  public class iRacing_DataFetcher_OLD : DataFetcherBase
   {
     unsafe sbyte* g_data = null;
     Int32 g_nData = 0;
@@ -17,7 +17,7 @@ namespace DataReaders
 
     unsafe irsdk_varHeader *recevedData;
 
-    unsafe public bool Start()
+    unsafe public override bool Start()
     {
       if (!Module1.irsdk_waitForDataReady(16, g_data))
       {
@@ -31,7 +31,40 @@ namespace DataReaders
       return true;
     }
 
-    unsafe public void Dismiss()
+    unsafe public override bool Update(ref UpdateData dataRef, ref WorkingData workingDataRef)
+    {
+      if (g_data == null)
+      {
+        g_nData = *(int*)((nint)Module1.ul + 36); // irsdk_header.bufLen
+        g_data = (sbyte*)Module1.@new((uint)g_nData);
+        Module1.uh = int.MaxValue; // nothing copied yet: take the newest buffer
+        rpmIDX = VarOffset("RPM");
+        speedIDX = VarOffset("Speed");
+        gearIDX = VarOffset("Gear");
+        fuelIDX = VarOffset("FuelLevel");
+        currentLapTimeIDX = VarOffset("LapCurrentLapTime");
+      }
+
+      Module1.irsdk_waitForDataReady(16, g_data);
+      if (!Module1.irsdk_isConnected())
+        return false;
+
+      dataRef.Rpm = (Int32)(*(float*)(g_data + rpmIDX));
+      dataRef.MetersPerSecond = *(float*)(g_data + speedIDX);
+      dataRef.Gear = *(Int32*)(g_data + gearIDX);
+      dataRef.Fuel = *(float*)(g_data + fuelIDX);
+      dataRef.LapTimeCurrentF = *(float*)(g_data + currentLapTimeIDX);
+
+      return true;
+    }
+
+    unsafe static Int32 VarOffset(string name)
+    {
+      fixed (byte* cName = System.Text.Encoding.ASCII.GetBytes(name + "\0"))
+        return Module1.irsdk_varNameToOffset((sbyte*)cName);
+    }
+
+    unsafe public override void Dismiss()
     {
       if(g_data != null)
         Module1.delete(g_data);
