@@ -40,7 +40,7 @@ namespace DashServer
 
         public static void CalculateLiveDelta(ref UpdateData updateData, ref WorkingData workingData)
         {
-            if(Global.RunningGame == Shared.GameType.ProjectCars || Global.RunningGame == Shared.GameType.Rfactor1)
+            if(Global.RunningGame == Shared.GameType.PCARS || Global.RunningGame == Shared.GameType.rF1)
                 return;
 
             if (CurrentTimes == null || CurrentTimes.Length != (int)workingData.TrackLength+1)
@@ -107,7 +107,7 @@ namespace DashServer
             }
 
             // if the first hit this lap is at lap = 1, don't bother X.X
-            if(Global.RunningGame == GameType.RFactor2 && workingData.DistanceIntoLap > 0.9 && currTimeIn < 0.01)
+            if(Global.RunningGame == GameType.rF2 && workingData.DistanceIntoLap > 0.9 && currTimeIn < 0.01)
             {
                 return;
             }

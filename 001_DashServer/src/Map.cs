@@ -58,7 +58,7 @@ namespace DashServer
             }
 
             // if the first hit this lap is at lap = 1, don't bother X.X
-            if(Global.RunningGame == GameType.RFactor2 && workingData.DistanceIntoLap > 0.9 && updateData.LapTimeCurrentF < 0.01)
+            if(Global.RunningGame == GameType.rF2 && workingData.DistanceIntoLap > 0.9 && updateData.LapTimeCurrentF < 0.01)
             {
                 return;
             }

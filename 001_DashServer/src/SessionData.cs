@@ -58,6 +58,8 @@ namespace DashServer
             LiveDelta.CalculateLiveDelta(ref updateData, ref workingData);
 
             Splits.CalculateSplits(ref updateData, ref workingData);
+
+            Map.CalculateMapShape(ref updateData, ref workingData);
         }
     }
 }

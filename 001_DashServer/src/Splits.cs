@@ -18,7 +18,7 @@ namespace DashServer
 
         public static void CalculateSplits(ref UpdateData updateData, ref WorkingData workingData)
         {
-            if (Global.RunningGame != GameType.RFactor2)
+            if (Global.RunningGame != GameType.rF2)
                 return;
 
             int currentSector = updateData.CurrentSector;

@@ -51,6 +51,9 @@ namespace Lidgren.Network
 
         public NetIncomingMessage(byte[] data) { m_Data = data; }
 
+        public NetIncomingMessageType MessageType { get; internal set; }
+        public NetConnection SenderConnection { get; internal set; }
+
         public long LengthBits { get { return m_Data.Length * 8L; } }
         public long Position { get { return m_Read * 8L; } }
 

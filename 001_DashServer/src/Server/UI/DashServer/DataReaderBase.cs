@@ -52,6 +52,7 @@ namespace DashServer
 							updateData = new UpdateData();
 							SessionData.Reset(ref workingData);
 						}
+						SharedMemory.Write(ref updateData);
 
 						NetOutgoingMessage message = parentServer.CreateMessage();
                         MessageUpdate.Write(ref message, ref updateData);

@@ -80,7 +80,7 @@ namespace DashServer
 						if (Process.GetProcessesByName(RunningProcess).Length == 0)
 						{
 							RunningProcess = "";
-							Global.RunningGame = GameType.Undefined;
+							Global.RunningGame = GameType.None;
 
 							DataReader.StopReaderThread();
 						}
