@@ -4,6 +4,7 @@
 #include <errno.h>
 #include <fcntl.h>
 #include <semaphore.h>
+#include <signal.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -33,6 +34,20 @@ typedef struct view
 
 static view *views;
 
+/* Names this process created: Windows drops them when the process ends, so an interrupted game removes them too. */
+static char created[16][256];
+static int createdCount;
+
+static void remove_created(int signal)
+{
+    for (int i = 0; i < createdCount; i++)
+    {
+        shm_unlink(created[i]);
+        sem_unlink(created[i]);
+    }
+    raise(signal);
+}
+
 static void posix_name(const char *name, char *out)
 {
     size_t n = 0;
@@ -49,6 +64,13 @@ static handle *new_handle(int fd, sem_t *event, int creator, const char *name)
     h->event = event;
     h->creator = creator;
     strcpy(h->name, name);
+    if (creator && createdCount < 16)
+    {
+        strcpy(created[createdCount++], name);
+        struct sigaction action = { .sa_handler = remove_created, .sa_flags = SA_RESETHAND };
+        sigaction(SIGINT, &action, NULL);
+        sigaction(SIGTERM, &action, NULL);
+    }
     return h;
 }
 

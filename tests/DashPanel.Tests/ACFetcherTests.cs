@@ -8,11 +8,6 @@ using Xunit;
 
 namespace DashPanel.Tests
 {
-    [CollectionDefinition("AC pages", DisableParallelization = true)]
-    public class ACPagesCollection { }
-
-    // The AC pages and the recording files in the program's folder are shared: these tests run alone.
-    [Collection("AC pages")]
     public unsafe class ACFetcherTests : IDisposable
     {
         readonly SharedPage m_physicsPage = new SharedPage("Local\\acpmf_physics", sizeof(SPageFilePhysics));

@@ -18,8 +18,9 @@ namespace DashPanel.Tests
     {
         static readonly string StandIn = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/GameStandIn"));
 
-        // True when an update with the sample's last rpm and gear reaches the client between start and stop.
-        static bool Play(string game, string sample, GameType type, Action start, Action stop, int rpm, int gear, string[] maps)
+        // True when an update with the sample's last rpm and gear reaches the client between start and stop,
+        // after the game was announced (type 2) when awaitAnnouncement is set.
+        static bool Play(string game, string sample, GameType type, Action start, Action stop, int rpm, int gear, string[] maps, bool awaitAnnouncement = false)
         {
             using (var probe = new UdpClient(0))
                 DashServer.Properties.Settings.Default["Port"] = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -44,10 +45,14 @@ namespace DashPanel.Tests
                     NetIncomingMessage message = client.ReadMessage();
                     if (message == null)
                         Thread.Sleep(10);
-                    else if (message.MessageType == NetIncomingMessageType.Data && message.ReadInt32() == 1)
+                    else if (message.MessageType != NetIncomingMessageType.Data)
+                        continue;
+                    else if (message.ReadInt32() == 2)
+                        awaitAnnouncement &= message.ReadByte() != (byte)type;
+                    else
                     {
                         MessageUpdate.Read(ref message, ref update, true);
-                        if (update.Rpm == rpm && update.Gear == gear)
+                        if (update.Rpm == rpm && update.Gear == gear && !awaitAnnouncement)
                             return true;
                     }
                 }
@@ -84,7 +89,7 @@ namespace DashPanel.Tests
         }
 
         [Fact]
-        public void MonitorFindsAssettoCorsaByItsProcessName()
+        public void MonitorFindsAndAnnouncesAssettoCorsaByItsProcessName()
         {
             // ProcessMonitor.bContinue is static: a monitor stopped before this one left it false.
             FieldInfo monitoring = typeof(ProcessMonitor).GetField("bContinue", BindingFlags.NonPublic | BindingFlags.Static);
@@ -95,7 +100,7 @@ namespace DashPanel.Tests
                 Assert.True(SpinWait.SpinUntil(() => Global.RunningGame == GameType.None, 5000));
                 monitor.StopMonitorThread();
                 monitoring.SetValue(null, true);
-            }, 7400, 4, new[] { "Local_acpmf_physics", "Local_acpmf_graphics", "Local_acpmf_static" }));
+            }, 7400, 4, new[] { "Local_acpmf_physics", "Local_acpmf_graphics", "Local_acpmf_static" }, true));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Net;
@@ -34,7 +33,7 @@ namespace DashPanel.Tests
         }
 
         [Fact]
-        public void MonitorAnnouncesTheRunningGameAndItsReaderReachesAClient()
+        public void TestDataReaderReachesAClientAndTheSharedMemory()
         {
             using (var probe = new UdpClient(0))
                 DashServer.Properties.Settings.Default["Port"] = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -43,43 +42,27 @@ namespace DashPanel.Tests
             var client = new NetClient(new NetPeerConfiguration("DashPanel"));
             client.Start();
             client.Connect("127.0.0.1", (int)DashServer.Properties.Settings.Default["Port"]);
-
-            string gameDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(gameDir);
-            File.Copy("/bin/sleep", Path.Combine(gameDir, "acs"));
-            using (var physics = new SharedPage("Local\\acpmf_physics", sizeof(SPageFilePhysics)))
-            using (var graphics = new SharedPage("Local\\acpmf_graphics", sizeof(SPageFileGraphic)))
-            using (var statics = new SharedPage("Local\\acpmf_static", sizeof(SPageFileStatic)))
-            using (Process game = Process.Start(Path.Combine(gameDir, "acs"), "60"))
+            Global.RunningGame = GameType.TestData;
+            var reader = new DataReaderController();
+            reader.StartReaderThread(GameType.TestData, DashServerProgram.m_Server);
+            try
             {
-                statics.As<SPageFileStatic>()->maxFuel = 60f;
-                physics.As<SPageFilePhysics>()->rpms = 7300;
-                physics.As<SPageFilePhysics>()->gear = 5;
-                Global.RunningGame = GameType.None;
-                var monitor = new ProcessMonitor();
-                monitor.StartMonitorThread();
-                try
-                {
-                    Assert.True(Receive(client, m => m.ReadInt32() == 2 && m.ReadByte() == (byte)GameType.AssettoCorsa));
-                    var update = new UpdateData();
-                    Assert.True(Receive(client, m => { if (m.ReadInt32() == 1) MessageUpdate.Read(ref m, ref update, true); return update.Rpm == 7300; }));
-                    Assert.Equal(4, update.Gear);
-                    using (var published = MemoryMappedFile.OpenExisting("dpsmmf"))
-                    using (var view = published.CreateViewStream())
-                        Assert.Equal(7300, ((UpdateData)new BinaryFormatter().Deserialize(view)).Rpm);
-                }
-                finally
-                {
-                    game.Kill();
-                    game.WaitForExit();
-                    while (Global.RunningGame != GameType.None)
-                        Thread.Sleep(50);
-                    monitor.StopMonitorThread();
-                    client.Shutdown("");
-                    DashServerProgram.m_Server.Stop();
-                }
+                // The shipped recording: rpm 4200 in gear 2 on its first frame.
+                var update = new UpdateData();
+                Assert.True(Receive(client, m => { if (m.ReadInt32() == 1) MessageUpdate.Read(ref m, ref update, true); return update.Rpm == 4200; }));
+                Assert.Equal(2, update.Gear);
+                Assert.Equal("ks_mazda_mx5_cup", update.CarModel);
+                using (var published = MemoryMappedFile.OpenExisting("dpsmmf"))
+                using (var view = published.CreateViewStream())
+                    Assert.Equal("ks_mazda_mx5_cup", ((UpdateData)new BinaryFormatter().Deserialize(view)).CarModel);
             }
-            Directory.Delete(gameDir, true);
+            finally
+            {
+                reader.StopReaderThread();
+                Global.RunningGame = GameType.None;
+                client.Shutdown("");
+                DashServerProgram.m_Server.Stop();
+            }
         }
 
         [Fact]
