@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using DashServer;
@@ -22,13 +20,7 @@ namespace DashPanel.Tests
         // after the game was announced (type 2) when awaitAnnouncement is set.
         static bool Play(string game, string sample, GameType type, Action start, Action stop, int rpm, int gear, string[] maps, bool awaitAnnouncement = false)
         {
-            using (var probe = new UdpClient(0))
-                DashServer.Properties.Settings.Default["Port"] = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-            DashServerProgram.m_Server = new Server();
-            DashServerProgram.m_Server.Start();
-            var client = new NetClient(new NetPeerConfiguration("DashPanel"));
-            client.Start();
-            client.Connect("127.0.0.1", (int)DashServer.Properties.Settings.Default["Port"]);
+            NetClient client = ServerTests.StartServerAndConnect();
             // Started as the named copy itself: Mono keeps the name a child had when it started (bash for the script).
             string gameDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string processName = Path.Combine(gameDir, Global.GameInfoDictionary[type].ProcessNames[0]);
@@ -40,23 +32,16 @@ namespace DashPanel.Tests
             {
                 start();
                 var update = new UpdateData();
-                for (DateTime end = DateTime.Now.AddSeconds(15); DateTime.Now < end; )
+                return ServerTests.Receive(client, m =>
                 {
-                    NetIncomingMessage message = client.ReadMessage();
-                    if (message == null)
-                        Thread.Sleep(10);
-                    else if (message.MessageType != NetIncomingMessageType.Data)
-                        continue;
-                    else if (message.ReadInt32() == 2)
-                        awaitAnnouncement &= message.ReadByte() != (byte)type;
-                    else
+                    if (m.ReadInt32() == 2)
                     {
-                        MessageUpdate.Read(ref message, ref update, true);
-                        if (update.Rpm == rpm && update.Gear == gear && !awaitAnnouncement)
-                            return true;
+                        awaitAnnouncement &= m.ReadByte() != (byte)type;
+                        return false;
                     }
-                }
-                return false;
+                    MessageUpdate.Read(ref m, ref update, true);
+                    return update.Rpm == rpm && update.Gear == gear && !awaitAnnouncement;
+                });
             }
             finally
             {

@@ -19,7 +19,20 @@ namespace DashPanel.Tests
 {
     public unsafe class ServerTests
     {
-        static bool Receive(NetClient client, Func<NetIncomingMessage, bool> wanted)
+        // Starts DashServerProgram.m_Server on a free port and connects a dash client to it.
+        internal static NetClient StartServerAndConnect()
+        {
+            using (var probe = new UdpClient(0))
+                DashServer.Properties.Settings.Default["Port"] = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            DashServerProgram.m_Server = new Server();
+            DashServerProgram.m_Server.Start();
+            var client = new NetClient(new NetPeerConfiguration("DashPanel"));
+            client.Start();
+            client.Connect("127.0.0.1", (int)DashServer.Properties.Settings.Default["Port"]);
+            return client;
+        }
+
+        internal static bool Receive(NetClient client, Func<NetIncomingMessage, bool> wanted)
         {
             for (DateTime end = DateTime.Now.AddSeconds(15); DateTime.Now < end; )
             {
@@ -35,13 +48,7 @@ namespace DashPanel.Tests
         [Fact]
         public void TestDataReaderReachesAClientAndTheSharedMemory()
         {
-            using (var probe = new UdpClient(0))
-                DashServer.Properties.Settings.Default["Port"] = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-            DashServerProgram.m_Server = new Server();
-            DashServerProgram.m_Server.Start();
-            var client = new NetClient(new NetPeerConfiguration("DashPanel"));
-            client.Start();
-            client.Connect("127.0.0.1", (int)DashServer.Properties.Settings.Default["Port"]);
+            NetClient client = StartServerAndConnect();
             Global.RunningGame = GameType.TestData;
             var reader = new DataReaderController();
             reader.StartReaderThread(GameType.TestData, DashServerProgram.m_Server);

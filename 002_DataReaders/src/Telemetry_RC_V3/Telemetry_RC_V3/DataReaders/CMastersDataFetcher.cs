@@ -1,7 +1,3 @@
-using System;
-using System.Net;
-using System.Net.Sockets;
-
 using Shared;
 
 namespace DataReaders
@@ -37,39 +33,15 @@ namespace DataReaders
     public float max_rpm;
   }
 
-  public class CMastersDataFetcher : DataFetcherBase
+  public class CMastersDataFetcher : UdpDataFetcher
   {
     public const int Port = 20777;
 
-    Socket m_socket;
-    readonly byte[] m_packet = new byte[2048];
-    DateTime m_lastPacketTime = DateTime.MinValue;
-
-    public override bool Start()
-    {
-      m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-      m_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
-      try
-      {
-        m_socket.Bind(new IPEndPoint(IPAddress.Any, Port));
-      }
-      catch (SocketException)
-      {
-        m_socket.Close();
-        return false;
-      }
-      return true;
-    }
+    public CMastersDataFetcher() : base(Port) {}
 
     unsafe public override bool Update(ref UpdateData dataRef, ref WorkingData workingDataRef)
     {
-      while (m_socket.Available > 0)
-      {
-        m_socket.Receive(m_packet);
-        m_lastPacketTime = DateTime.UtcNow;
-      }
-
-      if ((DateTime.UtcNow - m_lastPacketTime).TotalSeconds > 2)
+      if (!ReceiveNewest())
         return false;
 
       fixed (byte* packet = m_packet)
@@ -114,11 +86,6 @@ namespace DataReaders
       }
 
       return true;
-    }
-
-    public override void Dismiss()
-    {
-      m_socket.Close();
     }
   }
 }

@@ -1,7 +1,3 @@
-using System;
-using System.Net;
-using System.Net.Sockets;
-
 using Shared;
 
 namespace DataReaders
@@ -27,42 +23,18 @@ namespace DataReaders
     public float Clutch;
   }
 
-  public class LFSDataFetcher : DataFetcherBase
+  public class LFSDataFetcher : UdpDataFetcher
   {
     public const int Port = 4444;
 
     const uint DL_FULLBEAM = 2;
     const uint DL_PITSPEED = 8;
 
-    Socket m_socket;
-    readonly byte[] m_packet = new byte[96];
-    DateTime m_lastPacketTime = DateTime.MinValue;
-
-    public override bool Start()
-    {
-      m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-      m_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
-      try
-      {
-        m_socket.Bind(new IPEndPoint(IPAddress.Any, Port));
-      }
-      catch (SocketException)
-      {
-        m_socket.Close();
-        return false;
-      }
-      return true;
-    }
+    public LFSDataFetcher() : base(Port) {}
 
     unsafe public override bool Update(ref UpdateData dataRef, ref WorkingData workingDataRef)
     {
-      while (m_socket.Available > 0)
-      {
-        m_socket.Receive(m_packet);
-        m_lastPacketTime = DateTime.UtcNow;
-      }
-
-      if ((DateTime.UtcNow - m_lastPacketTime).TotalSeconds > 2)
+      if (!ReceiveNewest())
         return false;
 
       fixed (byte* packet = m_packet)
@@ -84,11 +56,6 @@ namespace DataReaders
       }
 
       return true;
-    }
-
-    public override void Dismiss()
-    {
-      m_socket.Close();
     }
   }
 }
