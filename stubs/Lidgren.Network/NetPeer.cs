@@ -163,8 +163,6 @@ namespace Lidgren.Network
     {
         public NetClient(NetPeerConfiguration config) : base(config) {}
 
-        public NetConnection ServerConnection { get { return Connections.FirstOrDefault(); } }
-
         public void Connect(string host, int port)
         {
             IPAddress address = Dns.GetHostAddresses(host).First(a => a.AddressFamily == AddressFamily.InterNetwork);
