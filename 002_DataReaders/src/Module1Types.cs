@@ -435,10 +435,7 @@ namespace b
         internal ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException)
             : base(message, innerException)
         {
-            NestedException = nestedException;
         }
-
-        internal Exception NestedException { get; }
     }
 
     internal class ModuleUninitializer

@@ -97,22 +97,12 @@ void *CreateFileMappingA(intptr_t file, void *attributes, unsigned protect, unsi
     return new_handle(fd, NULL, creator, path);
 }
 
-void *CreateFileMapping(intptr_t file, void *attributes, unsigned protect, unsigned sizeHigh, unsigned sizeLow, const char *name)
-{
-    return CreateFileMappingA(file, attributes, protect, sizeHigh, sizeLow, name);
-}
-
 void *OpenFileMappingA(unsigned access, int inherit, const char *name)
 {
     char path[256];
     posix_name(name, path);
     int fd = shm_open(path, O_RDWR, 0666);
     return fd < 0 ? NULL : new_handle(fd, NULL, 0, path);
-}
-
-void *OpenFileMapping(unsigned access, int inherit, const char *name)
-{
-    return OpenFileMappingA(access, inherit, name);
 }
 
 void *MapViewOfFile(handle *mapping, unsigned access, unsigned offsetHigh, unsigned offsetLow, unsigned size)

@@ -26,12 +26,7 @@ namespace DashPanel.Tests
             Buffer = MapViewOfFile(m_Mapping, 0xF001F, 0, 0, (uint)size);
             if (Buffer == null)
                 throw new InvalidOperationException("no shared page " + name);
-            Clear();
-        }
-
-        public void Clear()
-        {
-            for (int i = 0; i < Size; i++)
+            for (int i = 0; i < size; i++)
                 Buffer[i] = 0;
         }
 
