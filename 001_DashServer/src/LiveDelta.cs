@@ -77,8 +77,8 @@ namespace DashServer
             if (lapBeingStored != updateData.CompletedLaps)
             {
                 lapBeingStored = updateData.CompletedLaps;
-                // if the last lap was the best, then take it
-                if (updateData.lapTimePrevious > 0f && updateData.lapTimeBest > 0f && updateData.lapTimePrevious == updateData.lapTimeBest)
+                // if the last lap was the best and meters were recorded for it, then take it
+                if (updateData.lapTimePrevious > 0f && updateData.lapTimeBest > 0f && updateData.lapTimePrevious == updateData.lapTimeBest && LastMeterRecordedOnLap.ContainsKey(updateData.CompletedLaps - 1))
                 {
                     // grab value from last recorded "position" in sectors
                     int index = CurrentTimes.Length - 1;

@@ -46,12 +46,19 @@ namespace DashServer
                 lapBeingStored = updateData.CompletedLaps;
             }else if(lapBeingStored != updateData.CompletedLaps)
             {
-                using (StreamWriter w = File.AppendText("map.txt"))
+                try
                 {
-                    for (int x = 0; x < CurrentPositions.Length; x++)
+                    using (StreamWriter w = File.AppendText("map.txt"))
                     {
-                        w.WriteLine(CurrentPositions[x].x+";"+CurrentPositions[x].y+";"+CurrentPositions[x].z);
+                        for (int x = 0; x < CurrentPositions.Length; x++)
+                        {
+                            w.WriteLine(CurrentPositions[x].x+";"+CurrentPositions[x].y+";"+CurrentPositions[x].z);
+                        }
                     }
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    DashServerProgram.Output("Attempt to save the lap map resulted in the following exception:"+Environment.NewLine+e.Message, false);
                 }
                 bMapSaved = true;
                 return;

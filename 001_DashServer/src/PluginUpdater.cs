@@ -85,7 +85,7 @@ namespace DashServer
                         System.IO.File.Copy(localPluginPath,des,true);
                         DashServerProgram.Output("Copied plugin:"+Environment.NewLine+localPluginPath+Environment.NewLine+"To:"+Environment.NewLine+des+Environment.NewLine, false);
                     }
-                    catch (System.IO.IOException e)
+                    catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
                     {
                         DashServerProgram.Output("Attempt to copy plugin:"+Environment.NewLine+localPluginPath+Environment.NewLine+"To:"+Environment.NewLine+des+Environment.NewLine+"resulted in the following exception:", false);
                         DashServerProgram.Output(e.Message+Environment.NewLine+Environment.NewLine, false);

@@ -88,9 +88,10 @@ namespace DashPanel.Tests
         }
 
         [Fact]
-        public void PluginUpdaterCopiesThePluginToTheInstallTheRegistryNames()
+        public void PluginUpdaterCopiesThePluginToEachInstallTheRegistryNamesPastAWriteProtectedOne()
         {
-            const string key = "SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Steam App 339790";
+            const string key = "SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Steam App 431600";
+            const string protectedKey = "SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Steam App 339790";
             // The paths as PluginUpdater builds them: the backslashes are folders on Windows, part of the file names on Linux.
             string install = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string plugin = AppDomain.CurrentDomain.BaseDirectory + "Plugins\\DashPanel_RF1.dll";
@@ -99,6 +100,8 @@ namespace DashPanel.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(installed));
             File.WriteAllText(plugin, "plugin");
             Registry.SetValue("HKEY_LOCAL_MACHINE\\" + key, "InstallLocation", install);
+            // Listed first; no file can be made in /sys, not even by root.
+            Registry.SetValue("HKEY_LOCAL_MACHINE\\" + protectedKey, "InstallLocation", "/sys/DashPanel");
             try
             {
                 PluginUpdater.CheckUpdatePlugins();
@@ -107,6 +110,7 @@ namespace DashPanel.Tests
             finally
             {
                 Registry.LocalMachine.DeleteSubKeyTree(key);
+                Registry.LocalMachine.DeleteSubKeyTree(protectedKey);
                 File.Delete(installed);
                 File.Delete(plugin);
             }

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using DashServer;
 using Shared;
 using Xunit;
@@ -76,6 +78,39 @@ namespace DashPanel.Tests
             var sector1 = Frame(0, 1, 1, time: 2.5f, previous: 10f, best: 10f, meters: 30f);
 
             Assert.Equal(new[] { -0.5f, -0.5f, -0.5f, -0.25f }, new[] { sector1.Delta, sector1.SplitTimePB, sector1.SplitTimeOptimal, sector1.SplitTimeSessionBest });
+        }
+
+        [Fact]
+        public void LiveDeltaJoinedMidSessionTakesTheFirstRecordedBestLap()
+        {
+            Global.RunningGame = GameType.AssettoCorsa;
+            m_working.TrackLength = 100f;
+            m_working.LapValid = true;
+            var joined = Frame(0, 3, 1, time: 5f, previous: 90f, best: 90f, meters: 40f);
+            var next = Frame(0, 4, 0, time: 1f, previous: 88f, best: 88f, meters: 10f);
+
+            Assert.Equal(new[] { 0f, -0.25f }, new[] { joined.Delta, next.Delta });
+        }
+
+        [Fact]
+        public void LapMapThatCannotBeSavedLeavesTheUpdatesGoing()
+        {
+            typeof(SessionData).Assembly.GetType("DashServer.Map").GetField("bMapSaved", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Global.RunningGame = GameType.AssettoCorsa;
+            m_working.TrackLength = 100f;
+            m_working.LapValid = true;
+            string folder = Environment.CurrentDirectory;
+            // A write-protected folder: no file can be made in /sys, not even by root.
+            Environment.CurrentDirectory = "/sys/kernel";
+            try
+            {
+                Frame(0, 0, 0, time: 1f, meters: 10f);
+                Assert.Null(Record.Exception(() => Frame(0, 1, 0, time: 1f, meters: 10f)));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
         }
     }
 }
