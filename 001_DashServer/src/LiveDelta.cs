@@ -77,7 +77,7 @@ namespace DashServer
             if (lapBeingStored != updateData.CompletedLaps)
             {
                 lapBeingStored = updateData.CompletedLaps;
-                // if the last lap was the best and meters were recorded for it, then take it
+                // if the last lap was the best, then take it
                 if (updateData.lapTimePrevious > 0f && updateData.lapTimeBest > 0f && updateData.lapTimePrevious == updateData.lapTimeBest && LastMeterRecordedOnLap.ContainsKey(updateData.CompletedLaps - 1))
                 {
                     // grab value from last recorded "position" in sectors
