@@ -1307,92 +1307,92 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool irsdk_startup()
     {
-        if (up == null)
+        if (irsdkMemMapFile == null)
         {
             fixed (byte* name = System.Text.Encoding.ASCII.GetBytes("Local\\IRSDKMemMapFileName\0"))
             {
-                up = OpenFileMappingA(4u, 0, (sbyte*)name);
+                irsdkMemMapFile = OpenFileMappingA(4u, 0, (sbyte*)name);
             }
         }
-        if (up != null && ue == null)
+        if (irsdkMemMapFile != null && irsdkSharedMemory == null)
         {
-            ue = (sbyte*)MapViewOfFile(up, 4u, 0u, 0u, 0u);
-            ul = ue;
+            irsdkSharedMemory = (sbyte*)MapViewOfFile(irsdkMemMapFile, 4u, 0u, 0u, 0u);
+            irsdkHeader = irsdkSharedMemory;
         }
-        if (ue != null && uk == null)
+        if (irsdkSharedMemory != null && irsdkDataValidEvent == null)
         {
             fixed (byte* name = System.Text.Encoding.ASCII.GetBytes("Local\\IRSDKDataValidEvent\0"))
             {
-                uk = OpenEventA(1048576u, 0, (sbyte*)name);
+                irsdkDataValidEvent = OpenEventA(1048576u, 0, (sbyte*)name);
             }
         }
 
-        ug = up != null && ue != null && uk != null;
-        if (ug)
+        irsdkInitialized = irsdkMemMapFile != null && irsdkSharedMemory != null && irsdkDataValidEvent != null;
+        if (irsdkInitialized)
         {
-            uh = int.MaxValue;
+            irsdkLastTickCount = int.MaxValue;
         }
-        return ug;
+        return irsdkInitialized;
     }
 
     internal static void irsdk_shutdown()
     {
-        if (uk != null)
+        if (irsdkDataValidEvent != null)
         {
-            CloseHandle(uk);
+            CloseHandle(irsdkDataValidEvent);
         }
-        if (ue != null)
+        if (irsdkSharedMemory != null)
         {
-            UnmapViewOfFile(ue);
+            UnmapViewOfFile(irsdkSharedMemory);
         }
-        if (up != null)
+        if (irsdkMemMapFile != null)
         {
-            CloseHandle(up);
+            CloseHandle(irsdkMemMapFile);
         }
-        uk = null;
-        ue = null;
-        ul = null;
-        up = null;
-        ug = false;
-        uh = int.MaxValue;
+        irsdkDataValidEvent = null;
+        irsdkSharedMemory = null;
+        irsdkHeader = null;
+        irsdkMemMapFile = null;
+        irsdkInitialized = false;
+        irsdkLastTickCount = int.MaxValue;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool irsdk_getNewData(sbyte* data)
     {
-        if (!ug)
+        if (!irsdkInitialized)
         {
             return false;
         }
-        if ((*(int*)((nint)ul + 4) & 1) == 0)
+        if ((*(int*)((nint)irsdkHeader + 4) & 1) == 0)
         {
-            uh = int.MaxValue;
+            irsdkLastTickCount = int.MaxValue;
             return false;
         }
 
         int latest = 0;
-        for (int index = 1; index < *(int*)((nint)ul + 32); index++)
+        for (int index = 1; index < *(int*)((nint)irsdkHeader + 32); index++)
         {
-            if (*(int*)((nint)ul + index * 16 + 48) > *(int*)((nint)ul + latest * 16 + 48))
+            if (*(int*)((nint)irsdkHeader + index * 16 + 48) > *(int*)((nint)irsdkHeader + latest * 16 + 48))
             {
                 latest = index;
             }
         }
 
-        int tickCount = *(int*)((nint)ul + latest * 16 + 48);
-        if (uh == int.MaxValue || tickCount > uh)
+        int tickCount = *(int*)((nint)irsdkHeader + latest * 16 + 48);
+        if (irsdkLastTickCount == int.MaxValue || tickCount > irsdkLastTickCount)
         {
             if (data != null)
             {
-                memmove(data, (sbyte*)(*(int*)((nint)ul + latest * 16 + 52) + (nint)ue), (uint)*(int*)((nint)ul + 36));
+                memmove(data, (sbyte*)(*(int*)((nint)irsdkHeader + latest * 16 + 52) + (nint)irsdkSharedMemory), (uint)*(int*)((nint)irsdkHeader + 36));
             }
-            uh = tickCount;
-            uf = _time64(null);
+            irsdkLastTickCount = tickCount;
+            irsdkLastValidTime = _time64(null);
             return true;
         }
-        if (tickCount < uh)
+        if (tickCount < irsdkLastTickCount)
         {
-            uh = int.MaxValue;
+            irsdkLastTickCount = int.MaxValue;
         }
         return false;
     }
@@ -1400,7 +1400,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool irsdk_waitForDataReady(int timeOut, sbyte* data)
     {
-        if (!ug && !irsdk_startup())
+        if (!irsdkInitialized && !irsdk_startup())
         {
             if (timeOut > 0)
             {
@@ -1414,53 +1414,53 @@ internal unsafe partial class Module1
             return true;
         }
 
-        WaitForSingleObject(uk, (uint)timeOut);
+        WaitForSingleObject(irsdkDataValidEvent, (uint)timeOut);
         return irsdk_getNewData(data);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool irsdk_isConnected()
     {
-        if (ug)
+        if (irsdkInitialized)
         {
-            int elapsed = (int)_difftime64(_time64(null), uf);
-            return (*(int*)((nint)ul + 4) & 1) > 0 && elapsed < 30d;
+            int elapsed = (int)_difftime64(_time64(null), irsdkLastValidTime);
+            return (*(int*)((nint)irsdkHeader + 4) & 1) > 0 && elapsed < 30d;
         }
         return false;
     }
 
     internal static sbyte* irsdk_getData(int index)
     {
-        if (ug)
+        if (irsdkInitialized)
         {
-            return (sbyte*)(*(int*)((nint)ul + index * 16 + 52) + (nint)ue);
+            return (sbyte*)(*(int*)((nint)irsdkHeader + index * 16 + 52) + (nint)irsdkSharedMemory);
         }
         return null;
     }
 
     internal static sbyte* irsdk_getSessionInfoStr()
     {
-        if (ug)
+        if (irsdkInitialized)
         {
-            return (sbyte*)(*(int*)((nint)ul + 20) + (nint)ue);
+            return (sbyte*)(*(int*)((nint)irsdkHeader + 20) + (nint)irsdkSharedMemory);
         }
         return null;
     }
 
     internal static irsdk_varHeader* irsdk_getVarHeaderPtr()
     {
-        if (ug)
+        if (irsdkInitialized)
         {
-            return (irsdk_varHeader*)(*(int*)((nint)ul + 28) + (nint)ue);
+            return (irsdk_varHeader*)(*(int*)((nint)irsdkHeader + 28) + (nint)irsdkSharedMemory);
         }
         return null;
     }
 
     internal static irsdk_varHeader* irsdk_getVarHeaderEntry(int index)
     {
-        if (ug && index >= 0 && index < *(int*)((nint)ul + 24))
+        if (irsdkInitialized && index >= 0 && index < *(int*)((nint)irsdkHeader + 24))
         {
-            return (irsdk_varHeader*)(*(int*)((nint)ul + 28) + index * 144 + (nint)ue);
+            return (irsdk_varHeader*)(*(int*)((nint)irsdkHeader + 28) + index * 144 + (nint)irsdkSharedMemory);
         }
         return null;
     }
@@ -1469,7 +1469,7 @@ internal unsafe partial class Module1
     {
         if (name != null)
         {
-            for (int index = 0; index < *(int*)((nint)ul + 24); index++)
+            for (int index = 0; index < *(int*)((nint)irsdkHeader + 24); index++)
             {
                 irsdk_varHeader* header = irsdk_getVarHeaderEntry(index);
                 if (header != null && strncmp(name, (sbyte*)((nint)header + 16), 32u) == 0)
@@ -1485,7 +1485,7 @@ internal unsafe partial class Module1
     {
         if (name != null)
         {
-            for (int index = 0; index < *(int*)((nint)ul + 24); index++)
+            for (int index = 0; index < *(int*)((nint)irsdkHeader + 24); index++)
             {
                 irsdk_varHeader* header = irsdk_getVarHeaderEntry(index);
                 if (header != null && strncmp(name, (sbyte*)((nint)header + 16), 32u) == 0)

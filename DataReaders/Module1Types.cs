@@ -6,19 +6,19 @@ using System.Security;
 internal unsafe partial class Module1
 {
     [FixedAddressValueType]
-    internal static void* ul;
+    internal static void* irsdkHeader;
     [FixedAddressValueType]
-    internal static bool ug;
+    internal static bool irsdkInitialized;
     [FixedAddressValueType]
-    internal static sbyte* ue;
+    internal static sbyte* irsdkSharedMemory;
     [FixedAddressValueType]
-    internal static void* uk;
+    internal static void* irsdkDataValidEvent;
     [FixedAddressValueType]
-    internal static void* up;
+    internal static void* irsdkMemMapFile;
     [FixedAddressValueType]
-    internal static int uh;
+    internal static int irsdkLastTickCount;
     [FixedAddressValueType]
-    internal static long uf;
+    internal static long irsdkLastValidTime;
     [FixedAddressValueType]
     internal static uint broadcastMessageId;
     [FixedAddressValueType]

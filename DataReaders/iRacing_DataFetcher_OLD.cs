@@ -9,11 +9,11 @@ namespace DataReaders
   {
     unsafe sbyte* g_data = null;
     Int32 g_nData = 0;
-    Int32 rpmIDX;
-    Int32 speedIDX;
-    Int32 gearIDX;
-    Int32 fuelIDX;
-    Int32 currentLapTimeIDX;
+    Int32 rpmOffset;
+    Int32 speedOffset;
+    Int32 gearOffset;
+    Int32 fuelOffset;
+    Int32 currentLapTimeOffset;
 
     unsafe irsdk_varHeader *recevedData;
 
@@ -35,25 +35,25 @@ namespace DataReaders
     {
       if (g_data == null)
       {
-        g_nData = *(int*)((nint)Module1.ul + 36); // irsdk_header.bufLen
+        g_nData = *(int*)((nint)Module1.irsdkHeader + 36); // irsdk_header.bufLen
         g_data = (sbyte*)Module1.@new((uint)g_nData);
-        Module1.uh = int.MaxValue; // nothing copied yet: take the newest buffer
-        rpmIDX = VarOffset("RPM");
-        speedIDX = VarOffset("Speed");
-        gearIDX = VarOffset("Gear");
-        fuelIDX = VarOffset("FuelLevel");
-        currentLapTimeIDX = VarOffset("LapCurrentLapTime");
+        Module1.irsdkLastTickCount = int.MaxValue; // nothing copied yet: take the newest buffer
+        rpmOffset = VarOffset("RPM");
+        speedOffset = VarOffset("Speed");
+        gearOffset = VarOffset("Gear");
+        fuelOffset = VarOffset("FuelLevel");
+        currentLapTimeOffset = VarOffset("LapCurrentLapTime");
       }
 
       Module1.irsdk_waitForDataReady(16, g_data);
       if (!Module1.irsdk_isConnected())
         return false;
 
-      dataRef.Rpm = (Int32)(*(float*)(g_data + rpmIDX));
-      dataRef.MetersPerSecond = *(float*)(g_data + speedIDX);
-      dataRef.Gear = *(Int32*)(g_data + gearIDX);
-      dataRef.Fuel = *(float*)(g_data + fuelIDX);
-      dataRef.LapTimeCurrentF = *(float*)(g_data + currentLapTimeIDX);
+      dataRef.Rpm = (Int32)(*(float*)(g_data + rpmOffset));
+      dataRef.MetersPerSecond = *(float*)(g_data + speedOffset);
+      dataRef.Gear = *(Int32*)(g_data + gearOffset);
+      dataRef.Fuel = *(float*)(g_data + fuelOffset);
+      dataRef.LapTimeCurrentF = *(float*)(g_data + currentLapTimeOffset);
 
       return true;
     }
