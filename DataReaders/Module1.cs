@@ -11,17 +11,17 @@ internal unsafe partial class Module1
     [FixedAddressValueType]
     internal static int exitGuard;
     [FixedAddressValueType]
-    internal static b.Progress.State initState;
+    internal static CrtImplementationDetails.Progress.State initState;
     [FixedAddressValueType]
     internal static bool unloadPending;
     [FixedAddressValueType]
-    internal static b.Progress.State registerState;
+    internal static CrtImplementationDetails.Progress.State registerState;
     [FixedAddressValueType]
     internal static int exitCallbackArmed;
     [FixedAddressValueType]
-    internal static b.Progress.State loadState;
+    internal static CrtImplementationDetails.Progress.State loadState;
     [FixedAddressValueType]
-    internal static b.Progress.State domainState;
+    internal static CrtImplementationDetails.Progress.State domainState;
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [FixedAddressValueType]
@@ -65,142 +65,142 @@ internal unsafe partial class Module1
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferDestruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void StreamBufferDestruct(std.bt* streamBuffer);
+    internal static extern void StreamBufferDestruct(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "BasicIosDestruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void BasicIosDestruct(std.ce* ios);
+    internal static extern void BasicIosDestruct(std.basic_ios* ios);
 
     [DllImport("MSVCP140.dll", EntryPoint = "BasicIosSetState", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void BasicIosSetState(std.ce* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+    internal static extern void BasicIosSetState(std.basic_ios* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
     [DllImport("MSVCP140.dll", EntryPoint = "BasicIosClear", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void BasicIosClear(std.ce* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
+    internal static extern void BasicIosClear(std.basic_ios* ios, int state, [MarshalAs(UnmanagedType.U1)] bool reraise);
 
     [DllImport("MSVCP140.dll", EntryPoint = "OutputStreamDestruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void OutputStreamDestruct(std.cg* stream);
+    internal static extern void OutputStreamDestruct(std.basic_ostream* stream);
 
     [DllImport("MSVCP140.dll", EntryPoint = "OutputStreamWrite", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.cg* OutputStreamWrite(std.cg* stream, sbyte* buffer, long count);
+    internal static extern std.basic_ostream* OutputStreamWrite(std.basic_ostream* stream, sbyte* buffer, long count);
 
     [DllImport("MSVCP140.dll", EntryPoint = "InputStreamDestruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void InputStreamDestruct(std.bh* stream);
+    internal static extern void InputStreamDestruct(std.basic_istream* stream);
 
     [DllImport("MSVCP140.dll", EntryPoint = "InputStreamRead", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.bh* InputStreamRead(std.bh* stream, sbyte* buffer, long count);
+    internal static extern std.basic_istream* InputStreamRead(std.basic_istream* stream, sbyte* buffer, long count);
 
     [DllImport("MSVCP140.dll", EntryPoint = "InputStreamSeek", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.bh* InputStreamSeek(std.bh* stream, long offset, int direction);
+    internal static extern std.basic_istream* InputStreamSeek(std.basic_istream* stream, long offset, int direction);
 
     [DllImport("MSVCP140.dll", EntryPoint = "CodecvtIn", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern int CodecvtIn(std.bs* codecvt, int* state, sbyte* first1, sbyte* last1, sbyte** mid1, sbyte* first2, sbyte* last2, sbyte** mid2);
+    internal static extern int CodecvtIn(std.codecvt* codecvt, int* state, sbyte* first1, sbyte* last1, sbyte** mid1, sbyte* first2, sbyte* last2, sbyte** mid2);
 
     [DllImport("MSVCP140.dll", EntryPoint = "CodecvtOut", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern int CodecvtOut(std.bs* codecvt, int* state, sbyte* first1, sbyte* last1, sbyte** mid1, sbyte* first2, sbyte* last2, sbyte** mid2);
+    internal static extern int CodecvtOut(std.codecvt* codecvt, int* state, sbyte* first1, sbyte* last1, sbyte** mid1, sbyte* first2, sbyte* last2, sbyte** mid2);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferBack", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferBack(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferBack(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferNext", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferNext(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferNext(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferPutBase", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferPutBase(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferPutBase(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferGetEnd", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferGetEnd(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferGetEnd(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferPutNext", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferPutNext(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferPutNext(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferDecrementGet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferDecrementGet(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferDecrementGet(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferPutEnd", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferPutEnd(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferPutEnd(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferIncrementGet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern sbyte* StreamBufferIncrementGet(std.bt* streamBuffer);
+    internal static extern sbyte* StreamBufferIncrementGet(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "BasicIosConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.ce* BasicIosConstruct(std.ce* ios);
+    internal static extern std.basic_ios* BasicIosConstruct(std.basic_ios* ios);
 
     [DllImport("MSVCP140.dll", EntryPoint = "OutputStreamConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.cg* OutputStreamConstruct(std.cg* stream, std.bt* streamBuffer, [MarshalAs(UnmanagedType.U1)] bool isStandard, int flags);
+    internal static extern std.basic_ostream* OutputStreamConstruct(std.basic_ostream* stream, std.basic_streambuf* streamBuffer, [MarshalAs(UnmanagedType.U1)] bool isStandard, int flags);
 
     [DllImport("MSVCP140.dll", EntryPoint = "InputStreamConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.bh* InputStreamConstruct(std.bh* stream, std.bt* streamBuffer, [MarshalAs(UnmanagedType.U1)] bool isStandard, int flags);
+    internal static extern std.basic_istream* InputStreamConstruct(std.basic_istream* stream, std.basic_streambuf* streamBuffer, [MarshalAs(UnmanagedType.U1)] bool isStandard, int flags);
 
     [DllImport("MSVCP140.dll", EntryPoint = "CodecvtUnshift", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern int CodecvtUnshift(std.bs* codecvt, int* state, sbyte* first, sbyte* last, sbyte** mid);
+    internal static extern int CodecvtUnshift(std.codecvt* codecvt, int* state, sbyte* first, sbyte* last, sbyte** mid);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferConstruct", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.bt* StreamBufferConstruct(std.bt* streamBuffer);
+    internal static extern std.basic_streambuf* StreamBufferConstruct(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferGetLocale", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.locale* StreamBufferGetLocale(std.bt* streamBuffer, std.locale* result);
+    internal static extern std.locale* StreamBufferGetLocale(std.basic_streambuf* streamBuffer, std.locale* result);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferSetGet", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void StreamBufferSetGet(std.bt* streamBuffer, sbyte* first, sbyte* next, sbyte* last);
+    internal static extern void StreamBufferSetGet(std.basic_streambuf* streamBuffer, sbyte* first, sbyte* next, sbyte* last);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferInit", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void StreamBufferInit(std.bt* streamBuffer);
+    internal static extern void StreamBufferInit(std.basic_streambuf* streamBuffer);
 
     [DllImport("MSVCP140.dll", EntryPoint = "StreamBufferInit", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void StreamBufferInit(std.bt* streamBuffer, sbyte** getFirst, sbyte** getNext, int* getCount, sbyte** putFirst, sbyte** putNext, int* putCount);
+    internal static extern void StreamBufferInit(std.basic_streambuf* streamBuffer, sbyte** getFirst, sbyte** getNext, int* getCount, sbyte** putFirst, sbyte** putNext, int* putCount);
 
     [DllImport("MSVCP140.dll", EntryPoint = "FacetGetCategory", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -701,18 +701,18 @@ internal unsafe partial class Module1
         return ungetc((byte)*character, file) != -1;
     }
 
-    internal static void DestroyInputStream(std.bk* self)
+    internal static void DestroyInputStream(std.basic_ifstream* self)
     {
-        std.bk* stream = (std.bk*)((nint)self + 96);
-        aah(stream);
-        BasicIosDestruct((std.ce*)stream);
+        std.basic_ifstream* stream = (std.basic_ifstream*)((nint)self + 96);
+        InputFileStreamDestruct(stream);
+        BasicIosDestruct((std.basic_ios*)stream);
     }
 
-    internal static void DestroyOutputStream(std.bl* self)
+    internal static void DestroyOutputStream(std.basic_ofstream* self)
     {
-        std.bl* stream = (std.bl*)((nint)self + 112);
-        aax(stream);
-        BasicIosDestruct((std.ce*)stream);
+        std.basic_ofstream* stream = (std.basic_ofstream*)((nint)self + 112);
+        OutputFileStreamDestruct(stream);
+        BasicIosDestruct((std.basic_ios*)stream);
     }
 
     internal static SPageFilePhysics* InitializePhysicsPage(SPageFilePhysics* page)
@@ -783,61 +783,61 @@ internal unsafe partial class Module1
     }
 
     [SpecialName]
-    internal static NativeBuffer24* CopyConstruct(NativeBuffer24* self, NativeBuffer24* other)
+    internal static std.basic_string* CopyConstruct(std.basic_string* self, std.basic_string* other)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
-        abi(self, false, 0u);
-        abe(self, other, 0u, uint.MaxValue);
+        StringTidy(self, false, 0u);
+        StringAssign(self, other, 0u, uint.MaxValue);
         return self;
     }
 
-    internal static NativeBuffer24* ConstructEmpty(NativeBuffer24* self)
+    internal static std.basic_string* ConstructEmpty(std.basic_string* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
-        abi(self, false, 0u);
+        StringTidy(self, false, 0u);
         return self;
     }
 
-    internal static NativeBuffer24* AssignFromCString(NativeBuffer24* self, sbyte* text)
+    internal static std.basic_string* AssignFromCString(std.basic_string* self, sbyte* text)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
-        abi(self, false, 0u);
-        abe(self, text, GetCStringLength(text));
+        StringTidy(self, false, 0u);
+        StringAssign(self, text, GetCStringLength(text));
         return self;
     }
 
-    internal static void DestroyBuffer(NativeBuffer24* self)
+    internal static void DestroyString(std.basic_string* self)
     {
-        abi(self, true, 0u);
+        StringTidy(self, true, 0u);
     }
 
-    internal static msclr.interop.details.cn* CharBufferConstruct(msclr.interop.details.cn* self, uint size)
+    internal static msclr.interop.details.char_buffer* CharBufferConstruct(msclr.interop.details.char_buffer* self, uint size)
     {
         *(int*)self = (int)AllocateMemory(size);
         return self;
     }
 
-    internal static void CharBufferDestruct(msclr.interop.details.cn* self)
+    internal static void CharBufferDestruct(msclr.interop.details.char_buffer* self)
     {
         FreeMemory((void*)*(int*)self);
     }
 
-    internal static sbyte* CharBufferGet(msclr.interop.details.cn* self)
+    internal static sbyte* CharBufferGet(msclr.interop.details.char_buffer* self)
     {
         return (sbyte*)*(int*)self;
     }
 
-    internal static sbyte* CharBufferRelease(msclr.interop.details.cn* self)
+    internal static sbyte* CharBufferRelease(msclr.interop.details.char_buffer* self)
     {
         int buffer = *(int*)self;
         *(int*)self = 0;
         return (sbyte*)buffer;
     }
 
-    internal static void LockFileBuffer(std.co* self)
+    internal static void LockFileBuffer(std.basic_filebuf* self)
     {
         _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
         if (file != null)
@@ -846,7 +846,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void UnlockFileBuffer(std.co* self)
+    internal static void UnlockFileBuffer(std.basic_filebuf* self)
     {
         _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
         if (file != null)
@@ -855,9 +855,9 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int PutBackFail(std.co* self, int meta)
+    internal static int PutBackFail(std.basic_filebuf* self, int meta)
     {
-        std.bt* streamBuffer = (std.bt*)self;
+        std.basic_streambuf* streamBuffer = (std.basic_streambuf*)self;
         if (StreamBufferNext(streamBuffer) != null && StreamBufferBack(streamBuffer) < StreamBufferNext(streamBuffer))
         {
             if (meta == -1 || (byte)*(StreamBufferNext(streamBuffer) - 1) == meta)
@@ -886,7 +886,7 @@ internal unsafe partial class Module1
         return -1;
     }
 
-    internal static std.bt* SetFileBuffer(std.co* self, sbyte* buffer, long count)
+    internal static std.basic_streambuf* SetFileBuffer(std.basic_filebuf* self, sbyte* buffer, long count)
     {
         _iobuf* file = (_iobuf*)*(int*)((nint)self + 80);
         if (file != null)
@@ -894,16 +894,16 @@ internal unsafe partial class Module1
             int mode = buffer == null && count == 0L ? 4 : 0;
             if (setvbuf(file, buffer, mode, (uint)count) == 0)
             {
-                InitFileBuffer(self, (_iobuf*)*(int*)((nint)self + 80), std.co._Initfl._Openfl);
-                return (std.bt*)self;
+                InitFileBuffer(self, (_iobuf*)*(int*)((nint)self + 80), std.basic_filebuf._Initfl._Openfl);
+                return (std.basic_streambuf*)self;
             }
         }
         return null;
     }
 
-    internal static void ImbueLocale(std.co* self, std.locale* locale)
+    internal static void ImbueLocale(std.basic_filebuf* self, std.locale* locale)
     {
-        std.bs* codecvt = adc(locale);
+        std.codecvt* codecvt = GetCodecvt(locale);
         if (CodecvtAlwaysNoconv((std.codecvt_base*)codecvt))
         {
             *(int*)((nint)self + 64) = 0;
@@ -911,75 +911,75 @@ internal unsafe partial class Module1
         else
         {
             *(int*)((nint)self + 64) = (int)codecvt;
-            StreamBufferInit((std.bt*)self);
+            StreamBufferInit((std.basic_streambuf*)self);
         }
     }
 
-    internal static NativeBuffer24* ConstructFilled(NativeBuffer24* self, uint count, sbyte character)
+    internal static std.basic_string* ConstructFilled(std.basic_string* self, uint count, sbyte character)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
-        abi(self, false, 0u);
-        abe(self, count, character);
+        StringTidy(self, false, 0u);
+        StringAssign(self, count, character);
         return self;
     }
 
-    internal static NativeBuffer24* AssignCString(NativeBuffer24* self, sbyte* text)
+    internal static std.basic_string* AssignCString(std.basic_string* self, sbyte* text)
     {
-        return abe(self, text, GetCStringLength(text));
+        return StringAssign(self, text, GetCStringLength(text));
     }
 
-    internal static std.cp* GetBeginIterator(NativeBuffer24* self, std.cp* result)
+    internal static std._String_iterator* GetBeginIterator(std.basic_string* self, std._String_iterator* result)
     {
         sbyte* data = 16u <= (uint)*(int*)((nint)self + 20) ? (sbyte*)*(int*)self : (sbyte*)self;
         *(int*)result = (int)data;
         return result;
     }
 
-    internal static uint GetSize(NativeBuffer24* self)
+    internal static uint GetSize(std.basic_string* self)
     {
         return (uint)*(int*)((nint)self + 16);
     }
 
-    internal static std.cq* AllocatorConstruct(std.cq* self)
+    internal static std.allocator* AllocatorConstruct(std.allocator* self)
     {
         return self;
     }
 
-    internal static std.cr* StringValueConstruct(std.cr* self, std.cq* allocator)
+    internal static std.string_value* StringValueConstruct(std.string_value* self, std.allocator* allocator)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
         return self;
     }
 
-    internal static std.cs* GetCharAllocator(std.cr* self, std.cs* result)
+    internal static std.char_allocator* GetCharAllocator(std.string_value* self, std.char_allocator* result)
     {
         return result;
     }
 
-    internal static std.cs* SelectCharAllocator(std.cs* self, std.cs* result)
+    internal static std.char_allocator* SelectCharAllocator(std.char_allocator* self, std.char_allocator* result)
     {
         return result;
     }
 
-    internal static void InitFileBuffer(std.co* self, _iobuf* file, std.co._Initfl which)
+    internal static void InitFileBuffer(std.basic_filebuf* self, _iobuf* file, std.basic_filebuf._Initfl which)
     {
-        *(sbyte*)((nint)self + 76) = (sbyte)(which == std.co._Initfl._Openfl ? 1 : 0);
+        *(sbyte*)((nint)self + 76) = (sbyte)(which == std.basic_filebuf._Initfl._Openfl ? 1 : 0);
         *(sbyte*)((nint)self + 69) = 0;
-        StreamBufferInit((std.bt*)self);
+        StreamBufferInit((std.basic_streambuf*)self);
         if (file != null)
         {
             sbyte** buffer = (sbyte**)((nint)file + 8);
             int* count = (int*)((nint)file + 4);
-            StreamBufferInit((std.bt*)self, buffer, (sbyte**)file, count, buffer, (sbyte**)file, count);
+            StreamBufferInit((std.basic_streambuf*)self, buffer, (sbyte**)file, count, buffer, (sbyte**)file, count);
         }
         *(int*)((nint)self + 80) = (int)file;
-        *(int*)((nint)self + 72) = lg;
+        *(int*)((nint)self + 72) = initialConversionState;
         *(int*)((nint)self + 64) = 0;
     }
 
-    internal static void InitCodecvt(std.co* self, std.bs* codecvt)
+    internal static void InitCodecvt(std.basic_filebuf* self, std.codecvt* codecvt)
     {
         if (CodecvtAlwaysNoconv((std.codecvt_base*)codecvt))
         {
@@ -988,31 +988,31 @@ internal unsafe partial class Module1
         else
         {
             *(int*)((nint)self + 64) = (int)codecvt;
-            StreamBufferInit((std.bt*)self);
+            StreamBufferInit((std.basic_streambuf*)self);
         }
     }
 
-    internal static void ResetBack(std.co* self)
+    internal static void ResetBack(std.basic_filebuf* self)
     {
-        if ((nint)StreamBufferBack((std.bt*)self) == (nint)self + 68)
+        if ((nint)StreamBufferBack((std.basic_streambuf*)self) == (nint)self + 68)
         {
             sbyte* savedBack = (sbyte*)*(int*)((nint)self + 56);
-            StreamBufferSetGet((std.bt*)self, savedBack, savedBack, (sbyte*)*(int*)((nint)self + 60));
+            StreamBufferSetGet((std.basic_streambuf*)self, savedBack, savedBack, (sbyte*)*(int*)((nint)self + 60));
         }
     }
 
-    internal static void SetBack(std.co* self)
+    internal static void SetBack(std.basic_filebuf* self)
     {
         sbyte* backCharacter = (sbyte*)((nint)self + 68);
-        if (StreamBufferBack((std.bt*)self) != backCharacter)
+        if (StreamBufferBack((std.basic_streambuf*)self) != backCharacter)
         {
-            *(int*)((nint)self + 56) = (int)StreamBufferBack((std.bt*)self);
-            *(int*)((nint)self + 60) = (int)StreamBufferGetEnd((std.bt*)self);
+            *(int*)((nint)self + 56) = (int)StreamBufferBack((std.basic_streambuf*)self);
+            *(int*)((nint)self + 60) = (int)StreamBufferGetEnd((std.basic_streambuf*)self);
         }
-        StreamBufferSetGet((std.bt*)self, backCharacter, backCharacter, (sbyte*)((nint)self + 69));
+        StreamBufferSetGet((std.basic_streambuf*)self, backCharacter, backCharacter, (sbyte*)((nint)self + 69));
     }
 
-    internal static std.bu* StreamPositionConstruct(std.bu* self, long offset)
+    internal static std.fpos* StreamPositionConstruct(std.fpos* self, long offset)
     {
         *(long*)self = offset;
         *(long*)((nint)self + 8) = 0L;
@@ -1020,7 +1020,7 @@ internal unsafe partial class Module1
         return self;
     }
 
-    internal static std.bu* StreamPositionConstruct(std.bu* self, int state, long filePosition)
+    internal static std.fpos* StreamPositionConstruct(std.fpos* self, int state, long filePosition)
     {
         *(long*)self = 0L;
         *(long*)((nint)self + 8) = filePosition;
@@ -1028,28 +1028,28 @@ internal unsafe partial class Module1
         return self;
     }
 
-    internal static int GetPositionState(std.bu* self)
+    internal static int GetPositionState(std.fpos* self)
     {
         return *(int*)((nint)self + 16);
     }
 
-    internal static long GetSeekPosition(std.bu* self)
+    internal static long GetSeekPosition(std.fpos* self)
     {
         return *(long*)((nint)self + 8);
     }
 
-    internal static long GetPositionOffset(std.bu* self)
+    internal static long GetPositionOffset(std.fpos* self)
     {
         return *(long*)((nint)self + 8) + *(long*)self;
     }
 
-    internal static sbyte* GetIteratorPointer(std.cp* self)
+    internal static sbyte* GetIteratorPointer(std._String_iterator* self)
     {
         return (sbyte*)*(int*)self;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool IsInside(NativeBuffer24* self, sbyte* pointer)
+    internal static bool IsInside(std.basic_string* self, sbyte* pointer)
     {
         if (pointer != null)
         {
@@ -1063,61 +1063,61 @@ internal unsafe partial class Module1
         return false;
     }
 
-    internal static std.cs* CharAllocatorConstruct(std.cs* self)
+    internal static std.char_allocator* CharAllocatorConstruct(std.char_allocator* self)
     {
         return self;
     }
 
-    internal static std.cs* CharAllocatorConstruct(std.cs* self, std.cq* other)
+    internal static std.char_allocator* CharAllocatorConstruct(std.char_allocator* self, std.allocator* other)
     {
         return self;
     }
 
-    internal static void CharAllocatorDeallocate(std.cs* self, sbyte* pointer, uint count)
+    internal static void CharAllocatorDeallocate(std.char_allocator* self, sbyte* pointer, uint count)
     {
         delete(pointer);
     }
 
-    internal static std.cq* AllocatorCopy(std.cq* self, std.cq* other)
+    internal static std.allocator* AllocatorCopy(std.allocator* self, std.allocator* other)
     {
         return self;
     }
 
-    internal static std.cv* StringStorageConstruct(std.cv* self)
+    internal static std.string_storage* StringStorageConstruct(std.string_storage* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
         return self;
     }
 
-    internal static sbyte* GetConstIteratorPointer(std.dd* self)
+    internal static sbyte* GetConstIteratorPointer(std._String_const_iterator* self)
     {
         return (sbyte*)*(int*)self;
     }
 
-    internal static std.cp* IteratorConstruct(std.cp* self, sbyte* pointer, std._Container_base0* container)
+    internal static std._String_iterator* IteratorConstruct(std._String_iterator* self, sbyte* pointer, std._Container_base0* container)
     {
         *(int*)self = (int)pointer;
         return self;
     }
 
-    internal static uint GetMaxSize(NativeBuffer24* self)
+    internal static uint GetMaxSize(std.basic_string* self)
     {
         return 4294967294u;
     }
 
-    internal static std.cq* SelectAllocator(std.cq* self, std.cq* result)
+    internal static std.allocator* SelectAllocator(std.allocator* self, std.allocator* result)
     {
         return result;
     }
 
     [SpecialName]
-    internal static std.cq* AllocatorAssign(std.cq* self, std.cq* other)
+    internal static std.allocator* AllocatorAssign(std.allocator* self, std.allocator* other)
     {
         return self;
     }
 
-    internal static void AllocatorDeallocate(std.cq* self, sbyte* pointer, uint count)
+    internal static void AllocatorDeallocate(std.allocator* self, sbyte* pointer, uint count)
     {
         delete(pointer);
     }
@@ -1128,13 +1128,13 @@ internal unsafe partial class Module1
         return self;
     }
 
-    internal static std.dd* ConstIteratorConstruct(std.dd* self, sbyte* pointer, std._Container_base0* container)
+    internal static std._String_const_iterator* ConstIteratorConstruct(std._String_const_iterator* self, sbyte* pointer, std._Container_base0* container)
     {
         *(int*)self = (int)pointer;
         return self;
     }
 
-    internal static sbyte* CharAllocatorAllocate(std.cs* self, uint count)
+    internal static sbyte* CharAllocatorAllocate(std.char_allocator* self, uint count)
     {
         void* memory = null;
         if (count != 0u)
@@ -1152,12 +1152,12 @@ internal unsafe partial class Module1
         return (sbyte*)memory;
     }
 
-    internal static uint CharAllocatorMaxSize(std.cs* self)
+    internal static uint CharAllocatorMaxSize(std.char_allocator* self)
     {
         return uint.MaxValue;
     }
 
-    internal static sbyte* AllocatorAllocate(std.cq* self, uint count)
+    internal static sbyte* AllocatorAllocate(std.allocator* self, uint count)
     {
         void* memory = null;
         if (count != 0u)
@@ -1175,17 +1175,17 @@ internal unsafe partial class Module1
         return (sbyte*)memory;
     }
 
-    internal static uint AllocatorMaxSizeStatic(std.cq* allocator)
+    internal static uint AllocatorMaxSizeStatic(std.allocator* allocator)
     {
         return uint.MaxValue;
     }
 
-    internal static uint AllocatorMaxSize(std.cq* self)
+    internal static uint AllocatorMaxSize(std.allocator* self)
     {
         return uint.MaxValue;
     }
 
-    internal static void CharAllocatorConstructPointer(std.cs* self, sbyte** pointer, sbyte** value)
+    internal static void CharAllocatorConstructPointer(std.char_allocator* self, sbyte** pointer, sbyte** value)
     {
         bool constructed = false;
         try
@@ -1205,7 +1205,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void CharAllocatorDestroyPointer(std.cs* self, sbyte** pointer)
+    internal static void CharAllocatorDestroyPointer(std.char_allocator* self, sbyte** pointer)
     {
     }
 
@@ -1237,7 +1237,7 @@ internal unsafe partial class Module1
         return value;
     }
 
-    internal static void ConstructPointerStatic(std.cq* allocator, sbyte** pointer, sbyte** value)
+    internal static void ConstructPointerStatic(std.allocator* allocator, sbyte** pointer, sbyte** value)
     {
         bool constructed = false;
         try
@@ -1257,11 +1257,11 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void DestroyPointerStatic(std.cq* allocator, sbyte** pointer)
+    internal static void DestroyPointerStatic(std.allocator* allocator, sbyte** pointer)
     {
     }
 
-    internal static void AllocatorConstructPointer(std.cq* self, sbyte** pointer, sbyte** value)
+    internal static void AllocatorConstructPointer(std.allocator* self, sbyte** pointer, sbyte** value)
     {
         bool constructed = false;
         try
@@ -1281,7 +1281,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void AllocatorDestroyPointer(std.cq* self, sbyte** pointer)
+    internal static void AllocatorDestroyPointer(std.allocator* self, sbyte** pointer)
     {
     }
 
@@ -1578,22 +1578,22 @@ internal unsafe partial class Module1
 
     internal static void ThrowNestedLoadException(Exception innerException, Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterUnloadHandler(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     [SecuritySafeCritical]
@@ -1624,13 +1624,13 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ShouldInitialize()
     {
-        return aes() && !vx || aet() && !vz && __native_startup_state == __enative_startup_state.__uninitialized;
+        return HasPerProcessInitializers() && !perProcessInitialized || HasNativeInitializers() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsStartupComplete()
     {
-        return vy;
+        return startupComplete;
     }
 
     internal static void ClearExitCallbackArmed()
@@ -1650,36 +1650,36 @@ internal unsafe partial class Module1
 
     internal static void ResetLoadState()
     {
-        loadState = b.Progress.State.Uninitialized;
+        loadState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetRegisterState()
     {
-        registerState = b.Progress.State.Uninitialized;
+        registerState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetDomainState()
     {
-        domainState = b.Progress.State.Uninitialized;
+        domainState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     internal static void ResetInitState()
     {
-        initState = b.Progress.State.Uninitialized;
+        initState = CrtImplementationDetails.Progress.State.Uninitialized;
     }
 
     [SecurityCritical]
-    internal static void InitializeAppDomainSupport(b.LanguageSupport* self)
+    internal static void InitializeAppDomainSupport(CrtImplementationDetails.LanguageSupport* self)
     {
-        SetGCHandleTarget((ia*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        aew();
+        SetGCHandleTarget((gcroot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        InitializeDefaultAppDomain();
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void RegisterUnloadEvents(b.LanguageSupport* self)
+    internal static void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* self)
     {
-        SetGCHandleTarget((ia*)self, "The C++ module failed to load during registration for the unload events.\n");
+        SetGCHandleTarget((gcroot*)self, "The C++ module failed to load during registration for the unload events.\n");
         RegisterUnloadHandler(new EventHandler(OnProcessExit));
     }
 
@@ -1693,14 +1693,14 @@ internal unsafe partial class Module1
     internal static int ShutdownNativeRuntime(void* cookie)
     {
         _exit_callback();
-        vx = false;
-        if (wi)
+        perProcessInitialized = false;
+        if (nativeStartedByModule)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            wi = false;
+            nativeStartedByModule = false;
         }
-        vz = false;
+        nativeInitialized = false;
         return 0;
     }
 
@@ -1711,11 +1711,11 @@ internal unsafe partial class Module1
     {
         if (exitCallbackArmed != 0 && Interlocked.Exchange(ref exitGuard, 1) == 0)
         {
-            bool lastReference = Interlocked.Decrement(ref wa) == 0;
+            bool lastReference = Interlocked.Decrement(ref loadedModuleCount) == 0;
             RunAppExitCallback();
             if (lastReference)
             {
-                afn();
+                UninitializeModule();
             }
         }
     }
@@ -1723,15 +1723,15 @@ internal unsafe partial class Module1
     [SecurityCritical]
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static void ReleaseLanguageSupport(b.LanguageSupport* self, Exception innerException)
+    internal static void ReleaseLanguageSupport(CrtImplementationDetails.LanguageSupport* self, Exception innerException)
     {
         try
         {
-            bool lastReference = Interlocked.Decrement(ref wa) == 0;
+            bool lastReference = Interlocked.Decrement(ref loadedModuleCount) == 0;
             RunAppExitCallback();
             if (lastReference)
             {
-                afn();
+                UninitializeModule();
             }
         }
         catch (Exception nestedException)
@@ -1745,38 +1745,38 @@ internal unsafe partial class Module1
     }
 
     [SecurityCritical]
-    internal static b.LanguageSupport* CreateLanguageSupportHandle(b.LanguageSupport* self)
+    internal static CrtImplementationDetails.LanguageSupport* CreateLanguageSupportHandle(CrtImplementationDetails.LanguageSupport* self)
     {
-        AllocGCHandle((ia*)self);
+        AllocGCHandle((gcroot*)self);
         return self;
     }
 
     [SecurityCritical]
-    internal static void FreeLanguageSupportHandle(b.LanguageSupport* self)
+    internal static void FreeLanguageSupportHandle(CrtImplementationDetails.LanguageSupport* self)
     {
-        FreeGCHandle((ia*)self);
+        FreeGCHandle((gcroot*)self);
     }
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
-    internal static void InitializeLanguageSupport(b.LanguageSupport* self)
+    internal static void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
         bool referenced = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetGCHandleTarget((ia*)self, "The C++ module failed to load.\n");
+            SetGCHandleTarget((gcroot*)self, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref wa);
+                Interlocked.Increment(ref loadedModuleCount);
                 referenced = true;
             }
-            afk(self);
+            InitializeModule(self);
         }
         catch (Exception exception)
         {
@@ -1784,7 +1784,7 @@ internal unsafe partial class Module1
             {
                 ReleaseLanguageSupport(self, exception);
             }
-            ThrowModuleLoadException(GetGCHandleTarget((ia*)self), exception);
+            ThrowModuleLoadException(GetGCHandleTarget((gcroot*)self), exception);
         }
         catch
         {
@@ -1792,13 +1792,13 @@ internal unsafe partial class Module1
             {
                 ReleaseLanguageSupport(self, null);
             }
-            ThrowModuleLoadException(GetGCHandleTarget((ia*)self), null);
+            ThrowModuleLoadException(GetGCHandleTarget((gcroot*)self), null);
         }
     }
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal static ia* AllocGCHandle(ia* self)
+    internal static gcroot* AllocGCHandle(gcroot* self)
     {
         *(int*)self = (int)(IntPtr)GCHandle.Alloc(null);
         return self;
@@ -1806,7 +1806,7 @@ internal unsafe partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void FreeGCHandle(ia* self)
+    internal static void FreeGCHandle(gcroot* self)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)self);
         handle.Free();
@@ -1815,7 +1815,7 @@ internal unsafe partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static ia* SetGCHandleTarget(ia* self, string target)
+    internal static gcroot* SetGCHandleTarget(gcroot* self, string target)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)self);
         handle.Target = target;
@@ -1823,7 +1823,7 @@ internal unsafe partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static string GetGCHandleTarget(ia* self)
+    internal static string GetGCHandleTarget(gcroot* self)
     {
         GCHandle handle = (GCHandle)new IntPtr(*(int*)self);
         return (string)handle.Target;
@@ -1838,18 +1838,18 @@ internal unsafe partial class Module1
 
     internal static void TidyFacets(std._Fac_tidy_reg_t* self)
     {
-        while (wo != null)
+        while (registeredFacets != null)
         {
-            std._Fac_node* node = wo;
-            wo = (std._Fac_node*)*(int*)wo;
-            afy(node);
+            std._Fac_node* node = registeredFacets;
+            registeredFacets = (std._Fac_node*)*(int*)registeredFacets;
+            FacNodeDestruct(node);
             delete(node);
         }
     }
 
     internal static void* FacNodeDeletingDestruct(std._Fac_node* self, uint flags)
     {
-        afy(self);
+        FacNodeDestruct(self);
         if ((flags & 1u) != 0u)
         {
             delete(self);
@@ -1859,7 +1859,7 @@ internal unsafe partial class Module1
 
     internal static void RegisterExitCallbacks()
     {
-        _atexit_m(&agc);
+        _atexit_m(&ModuleExitCallback);
     }
 
     internal static void RegisterFacet(std._Facet_base* facet)
@@ -1871,7 +1871,7 @@ internal unsafe partial class Module1
         {
             if (node != null)
             {
-                *(int*)node = (int)wo;
+                *(int*)node = (int)registeredFacets;
                 *(int*)((nint)node + 4) = (int)facet;
                 result = node;
             }
@@ -1888,7 +1888,7 @@ internal unsafe partial class Module1
                 delete(node);
             }
         }
-        wo = result;
+        registeredFacets = result;
     }
 
     [DebuggerStepThrough]
@@ -1907,7 +1907,7 @@ internal unsafe partial class Module1
     internal static void SetGCHandleValue(object value)
     {
         gcHandleToken = null;
-        agh(value);
+        SetLockObject(value);
     }
 
     [SecuritySafeCritical]
@@ -1915,7 +1915,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasLockObject()
     {
-        return agi() != null;
+        return GetLockObject() != null;
     }
 
     [DebuggerStepThrough]
@@ -1937,7 +1937,7 @@ internal unsafe partial class Module1
         referenceCount = referenceCount - 1;
         if (referenceCount == 0)
         {
-            agj();
+            FreeLockObject();
         }
     }
 
@@ -1945,14 +1945,14 @@ internal unsafe partial class Module1
     [SecurityCritical]
     internal static void EnterLock()
     {
-        Monitor.Enter(agi());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void ExitLock()
     {
-        Monitor.Exit(agi());
+        Monitor.Exit(GetLockObject());
     }
 
     [DebuggerStepThrough]
@@ -2069,9 +2069,9 @@ internal unsafe partial class Module1
         if (BeginStartupGuard())
         {
             IntPtr list = Marshal.AllocHGlobal(128);
-            wq = (delegate*<void>*)EncodePointer(list.ToPointer());
-            wr = wq;
-            wp = 32u;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(list.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size_m = 32u;
             result = 1;
         }
         return result;
@@ -2094,7 +2094,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [SecurityCritical]

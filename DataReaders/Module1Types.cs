@@ -22,25 +22,25 @@ internal unsafe partial class Module1
     [FixedAddressValueType]
     internal static uint broadcastMessageId;
     [FixedAddressValueType]
-    internal static std._Fac_node* wo;
+    internal static std._Fac_node* registeredFacets;
     [FixedAddressValueType]
-    internal static int wa;
+    internal static int loadedModuleCount;
     [FixedAddressValueType]
-    internal static uint wp;
+    internal static uint __exit_list_size_m;
     [FixedAddressValueType]
-    internal static delegate*<void>* wq;
+    internal static delegate*<void>* __onexitbegin_m;
     [FixedAddressValueType]
-    internal static delegate*<void>* wr;
+    internal static delegate*<void>* __onexitend_m;
     [FixedAddressValueType]
-    internal static bool wi;
+    internal static bool nativeStartedByModule;
     [FixedAddressValueType]
-    internal static bool vx;
+    internal static bool perProcessInitialized;
     [FixedAddressValueType]
-    internal static bool vy;
+    internal static bool startupComplete;
     [FixedAddressValueType]
-    internal static bool vz;
+    internal static bool nativeInitialized;
     [FixedAddressValueType]
-    internal static int lg;
+    internal static int initialConversionState;
     [FixedAddressValueType]
     internal static uint __native_dllmain_reason;
     [FixedAddressValueType]
@@ -48,73 +48,73 @@ internal unsafe partial class Module1
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void abi(NativeBuffer24* self, [MarshalAs(UnmanagedType.U1)] bool built, uint newSize);
+    internal static extern void StringTidy(std.basic_string* self, [MarshalAs(UnmanagedType.U1)] bool built, uint newSize);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern NativeBuffer24* abe(NativeBuffer24* self, NativeBuffer24* other, uint position, uint count);
+    internal static extern std.basic_string* StringAssign(std.basic_string* self, std.basic_string* other, uint position, uint count);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern NativeBuffer24* abe(NativeBuffer24* self, sbyte* text, uint count);
+    internal static extern std.basic_string* StringAssign(std.basic_string* self, sbyte* text, uint count);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern NativeBuffer24* abe(NativeBuffer24* self, uint count, sbyte character);
+    internal static extern std.basic_string* StringAssign(std.basic_string* self, uint count, sbyte character);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void aah(std.bk* self);
+    internal static extern void InputFileStreamDestruct(std.basic_ifstream* self);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void aax(std.bl* self);
+    internal static extern void OutputFileStreamDestruct(std.basic_ofstream* self);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern std.bs* adc(std.locale* locale);
-
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-    [SuppressUnmanagedCodeSecurity]
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern bool aes();
+    internal static extern std.codecvt* GetCodecvt(std.locale* locale);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern bool aet();
+    internal static extern bool HasPerProcessInitializers();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void aew();
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern bool HasNativeInitializers();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void afk(b.LanguageSupport* self);
+    internal static extern void InitializeDefaultAppDomain();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void afn();
+    internal static extern void InitializeModule(CrtImplementationDetails.LanguageSupport* self);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void afy(std._Fac_node* self);
+    internal static extern void UninitializeModule();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void agc();
+    internal static extern void FacNodeDestruct(std._Fac_node* self);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void agh(object value);
+    internal static extern void ModuleExitCallback();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern object agi();
+    internal static extern void SetLockObject(object value);
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void agj();
+    internal static extern object GetLockObject();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void FreeLockObject();
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
@@ -134,13 +134,8 @@ internal struct _iobuf
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 24)]
-internal struct NativeBuffer24
-{
-}
-
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ia
+internal struct gcroot
 {
 }
 
@@ -199,23 +194,28 @@ internal unsafe struct irsdk_varHeader
 
 namespace std
 {
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    internal struct basic_string
+    {
+    }
+
     [StructLayout(LayoutKind.Sequential, Size = 56)]
-    internal struct bt
+    internal struct basic_streambuf
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct cq
+    internal struct allocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct cs
+    internal struct char_allocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 84)]
-    internal struct co
+    internal struct basic_filebuf
     {
         internal enum _Initfl
         {
@@ -224,52 +224,52 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct ce
+    internal struct basic_ios
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct cg
+    internal struct basic_ostream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct bh
+    internal struct basic_istream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 100)]
-    internal struct bk
+    internal struct basic_ifstream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 116)]
-    internal struct bl
+    internal struct basic_ofstream
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct bs
+    internal struct codecvt
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
-    internal struct bu
+    internal struct fpos
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct cp
+    internal struct _String_iterator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
-    internal struct cr
+    internal struct string_value
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
-    internal struct cv
+    internal struct string_storage
     {
     }
 
@@ -279,7 +279,7 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct dd
+    internal struct _String_const_iterator
     {
     }
 
@@ -402,7 +402,7 @@ namespace std
     }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal class Progress
     {
@@ -456,7 +456,7 @@ namespace b
 namespace msclr.interop.details
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct cn
+    internal struct char_buffer
     {
     }
 }
