@@ -5,7 +5,7 @@ namespace DashServer
 {
     class DriverIntervals
     {
-        private const int SessionType_Race = 2;
+        private const int SessionType_Race = (int)SessionType.Race;
 
         public static void CalculateIntervals(ref UpdateData updateData, ref WorkingData workingData)
         {
@@ -58,7 +58,7 @@ namespace DashServer
                 }
             }
             workingData.DriverInfoList.Clear(); // Clear Info after calculation
-            updateData.Driver_Deltas_Size = Driver_Deltas.Length * 4; //sizeof(float) = 4 bytes
+            updateData.Driver_Deltas_Size = Driver_Deltas.Length * sizeof(float);
             updateData.Driver_Deltas = Driver_Deltas;
         }
     }

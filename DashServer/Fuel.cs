@@ -4,7 +4,7 @@ namespace DashServer
 
     public class Fuel
     {
-        private const int SessionType_Race = 2;
+        private const int SessionType_Race = (int)SessionType.Race;
 
         private static bool bInitValues = false;
 

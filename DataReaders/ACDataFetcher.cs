@@ -86,10 +86,10 @@ namespace DataReaders
       dataRef.Clutch = 1 - p->clutch;
       dataRef.Steering = p->steerAngle;
 
-      dataRef.TyreWear_FL = (float)(p->tyreWear[0] / 100);//0 - 100 float p->tyreWear[4]
-      dataRef.TyreWear_FR = (float)(p->tyreWear[1] / 100);//0 - 100 float p->tyreWear[4]
-      dataRef.TyreWear_RL = (float)(p->tyreWear[2] / 100);//0 - 100 float p->tyreWear[4]
-      dataRef.TyreWear_RR = (float)(p->tyreWear[3] / 100);//0 - 100 float p->tyreWear[4]
+      dataRef.TyreWear_FL = p->tyreWear[0] / 100;//0 - 100 float p->tyreWear[4]
+      dataRef.TyreWear_FR = p->tyreWear[1] / 100;//0 - 100 float p->tyreWear[4]
+      dataRef.TyreWear_RL = p->tyreWear[2] / 100;//0 - 100 float p->tyreWear[4]
+      dataRef.TyreWear_RR = p->tyreWear[3] / 100;//0 - 100 float p->tyreWear[4]
 
       dataRef.AmbientTemperature = p->airTemp;
       dataRef.TrackTemperature = p->roadTemp;
@@ -113,9 +113,9 @@ namespace DataReaders
 
       dataRef.PitLimiterOn = (g->isInPitLane != 0);
 
-      dataRef.LapTimeCurrentF = (float)(g->currentTime / 1000.0f);
-      dataRef.lapTimePrevious = (float)(g->lastTime / 1000.0f);
-      dataRef.lapTimeBest = (float)(g->bestTime / 1000.0f);
+      dataRef.LapTimeCurrentF = g->currentTime / 1000.0f;
+      dataRef.lapTimePrevious = g->lastTime / 1000.0f;
+      dataRef.lapTimeBest = g->bestTime / 1000.0f;
       dataRef.TotalLaps = g->numberOfLaps;
       dataRef.CompletedLaps = g->completedLaps;
 
@@ -138,7 +138,7 @@ namespace DataReaders
           break;
       }
 
-      dataRef.SessionTimeLeft = (float)(g->sessionTimeLeft / 1000.0f);
+      dataRef.SessionTimeLeft = g->sessionTimeLeft / 1000.0f;
       switch (g->flag - 1)
       {
         case 0:
@@ -215,7 +215,7 @@ namespace DataReaders
 
       dataRef.CurrentSector = g->currentSector;
 
-      dataRef.SplitTimePB = ((float)runningSplit / 1000.0f);
+      dataRef.SplitTimePB = runningSplit / 1000.0f;
 
       if (currCarModel != dataRef.CarModel || bNew == true)
       {

@@ -1540,12 +1540,12 @@ internal unsafe partial class Module1
 
     internal static float fabsf(float value)
     {
-        return (float)Math.Abs(value);
+        return Math.Abs(value);
     }
 
     internal static float abs(float value)
     {
-        return (float)Math.Abs(value);
+        return Math.Abs(value);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

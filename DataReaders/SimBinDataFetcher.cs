@@ -26,9 +26,9 @@ namespace DataReaders
     unsafe public bool Start(sbyte* fileName)
     {
       hMapFile = CreateFileMapping(unchecked((int)0xFFFFFFFF), null, 0x04, 0, 29292, fileName);
-      if (hMapFile == (void*)0) return false;
+      if (hMapFile == null) return false;
       mapFileBuffer = (byte*)MapViewOfFile(hMapFile, 0x00000004, 0, 0, 29292);
-      if (mapFileBuffer != (byte*)0)
+      if (mapFileBuffer != null)
         return true;
       return false;
     }

@@ -28,9 +28,9 @@ namespace DataReaders
     unsafe public bool Start(sbyte* fileName)
     {
       hMapFile = CreateFileMapping(unchecked((int)0xFFFFFFFF), null, 0x04, 0, 180, fileName);
-      if (hMapFile == (void*)0) return false;
+      if (hMapFile == null) return false;
       mapFileBuffer = (byte*)MapViewOfFile(hMapFile, 0x00000004, 0, 0, 180);
-      if (mapFileBuffer != (byte*)0)
+      if (mapFileBuffer != null)
         return true;
       return false;
     }
@@ -58,10 +58,10 @@ namespace DataReaders
         dataRef.OilTemp = ptr->oilTemp;
         dataRef.WaterTemp = ptr->waterTemp;
 
-        dataRef.TyreTemp_FL = (float)(((ptr->tyreTempLeft[0]) + (ptr->tyreTempCenter[0]) + (ptr->tyreTempRight[0])) / 3.0f);
-        dataRef.TyreTemp_FR = (float)(((ptr->tyreTempLeft[1]) + (ptr->tyreTempCenter[1]) + (ptr->tyreTempRight[1])) / 3.0f);
-        dataRef.TyreTemp_RL = (float)(((ptr->tyreTempLeft[2]) + (ptr->tyreTempCenter[2]) + (ptr->tyreTempRight[2])) / 3.0f);
-        dataRef.TyreTemp_RR = (float)(((ptr->tyreTempLeft[3]) + (ptr->tyreTempCenter[3]) + (ptr->tyreTempRight[3])) / 3.0f);
+        dataRef.TyreTemp_FL = (ptr->tyreTempLeft[0] + ptr->tyreTempCenter[0] + ptr->tyreTempRight[0]) / 3.0f;
+        dataRef.TyreTemp_FR = (ptr->tyreTempLeft[1] + ptr->tyreTempCenter[1] + ptr->tyreTempRight[1]) / 3.0f;
+        dataRef.TyreTemp_RL = (ptr->tyreTempLeft[2] + ptr->tyreTempCenter[2] + ptr->tyreTempRight[2]) / 3.0f;
+        dataRef.TyreTemp_RR = (ptr->tyreTempLeft[3] + ptr->tyreTempCenter[3] + ptr->tyreTempRight[3]) / 3.0f;
 
         return true;
       }
