@@ -285,6 +285,11 @@ namespace DataReaders
       if (page.hMapFile == null)
         return false;
       page.mapFileBuffer = (byte*)MapViewOfFile(page.hMapFile, 0x0004, 0, 0, (UInt32)size);
+      if (page.mapFileBuffer == null)
+      {
+        CloseHandle((IntPtr)page.hMapFile);
+        page.hMapFile = null;
+      }
       return page.mapFileBuffer != null;
     }
 

@@ -2031,7 +2031,7 @@ internal unsafe partial class Module1
                         }
                         catch (OutOfMemoryException)
                         {
-                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                            IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
                             end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)grown.ToPointer();
                             *__pexit_list_size = *__pexit_list_size + 4;

@@ -37,6 +37,11 @@ namespace DataReaders
         return false;
 
       sharedData = (pCARS_SharedMemory*)MapViewOfFile(fileHandle, 4, 0, 0, 0);
+      if (sharedData == null)
+      {
+        CloseHandle((IntPtr)fileHandle);
+        fileHandle = null;
+      }
       return sharedData != null;
     }
 

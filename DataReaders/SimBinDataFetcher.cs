@@ -30,6 +30,8 @@ namespace DataReaders
       mapFileBuffer = (byte*)MapViewOfFile(hMapFile, 0x00000004, 0, 0, 29292);
       if (mapFileBuffer != null)
         return true;
+      CloseHandle(hMapFile);
+      hMapFile = null;
       return false;
     }
     int lastRecordedSector;

@@ -32,6 +32,8 @@ namespace DataReaders
       mapFileBuffer = (byte*)MapViewOfFile(hMapFile, 0x00000004, 0, 0, 180);
       if (mapFileBuffer != null)
         return true;
+      CloseHandle(hMapFile);
+      hMapFile = null;
       return false;
     }
     unsafe public override bool Update(ref Shared.UpdateData dataRef, ref Shared.WorkingData workingDataRef)

@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using DataReaders;
 using Shared;
 using Xunit;
@@ -162,6 +167,36 @@ namespace DashPanel.Tests
                 Assert.Equal(800f, m_working.DistanceIntoLapMeters);
                 Assert.Equal(0.25f, m_working.DistanceIntoLap);
                 Assert.False(m_working.LapValid);
+            }
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] target, int size);
+
+        static int DescriptorsOpenOn(string path)
+        {
+            var target = new byte[256];
+            return Directory.GetFiles("/proc/self/fd").Count(fd => Encoding.ASCII.GetString(target, 0, Math.Max(0, readlink(fd, target, target.Length))) == path);
+        }
+
+        [Fact]
+        public void StartOnAPageWithNoSizeYetLeavesNoMappingOpen()
+        {
+            var fetchers = new Dictionary<string, DataFetcherBase> { { "/dev/shm/$pcars$", m_fetcher }, { "/dev/shm/$DashPanel_rFactor$", new rFactor2DataFetcher() } };
+            foreach (KeyValuePair<string, DataFetcherBase> fetcher in fetchers)
+            {
+                File.Create(fetcher.Key).Dispose();
+                try
+                {
+                    Assert.False(fetcher.Value.Start());
+                    Assert.False(fetcher.Value.Start());
+                    fetcher.Value.Dismiss();
+                    Assert.Equal(0, DescriptorsOpenOn(fetcher.Key));
+                }
+                finally
+                {
+                    File.Delete(fetcher.Key);
+                }
             }
         }
 
