@@ -121,7 +121,7 @@ namespace DashServer
 
             bool addedToBucket = false;
 
-            if (BestTimes != null)
+            if (BestTimes != null && roundedUpDistance >= 0)
             {
                 delta = currTimeIn - BestTimes[roundedUpDistance];
             }
@@ -160,7 +160,8 @@ namespace DashServer
 
             }
 
-            lastMeterRecorded = roundedUpDistance;
+            if (addedToBucket)
+                lastMeterRecorded = roundedUpDistance;
 
             // grab the last recorded time for this lap
             if (!LastMeterRecordedOnLap.ContainsKey(updateData.CompletedLaps) || lastMeterRecorded > LastMeterRecordedOnLap[updateData.CompletedLaps])

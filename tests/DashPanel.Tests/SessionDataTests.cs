@@ -88,8 +88,10 @@ namespace DashPanel.Tests
             m_working.LapValid = true;
             var joined = Frame(0, 3, 1, time: 5f, previous: 90f, best: 90f, meters: 40f);
             var next = Frame(0, 4, 0, time: 1f, previous: 88f, best: 88f, meters: 10f);
+            var behindTheLine = Frame(0, 4, 0, time: 2f, previous: 88f, best: 88f, meters: -3f);
 
-            Assert.Equal(new[] { 0f, -0.25f }, new[] { joined.Delta, next.Delta });
+            Assert.Equal(new[] { 0f, -0.25f, -0.25f }, new[] { joined.Delta, next.Delta, behindTheLine.Delta });
+            Assert.Null(Record.Exception(() => Frame(0, 4, 0, time: 3f, previous: 88f, best: 88f, meters: 0.4f)));
         }
 
         [Fact]
